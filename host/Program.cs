@@ -32,13 +32,18 @@ public static class Program
         string line;
         while (!Runtime.quitRequested && (line = Console.ReadLine()) != null)
         {
-            List<string> words = Split(line);
-            if (words.Count == 0 || words[0].StartsWith("#")) continue;
-            if (words[0] == "quit") break;
-            try { Run(words); }
+            if (line.Trim() == "quit") break;
+            try { Execute(line); }
             catch (Exception e) { Console.WriteLine("error: " + e.Message); }
         }
         return 0;
+    }
+
+    /// <summary>Runs one typed command line; the tests use the same entry.</summary>
+    public static void Execute(string line)
+    {
+        List<string> words = Split(line);
+        if (words.Count > 0 && !words[0].StartsWith("#")) Run(words);
     }
 
     static List<string> Split(string line)
@@ -61,9 +66,6 @@ public static class Program
     }
 
     static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
-
-    /// <summary>Runs one command; the tests use the same entry.</summary>
-    public static void Run(params string[] words) { Run(words.ToList()); }
 
     static void Run(List<string> w)
     {
@@ -193,7 +195,7 @@ public static class Program
     {
         if (v == null) return "null";
         if (v is string s) return "\"" + s + "\"";
-        if (v is Object o) return o ? o.name + " (" + o.GetType().Name + ")" : "null (destroyed)";
+        if (v is UnityEngine.Object o) return o ? o.name + " (" + o.GetType().Name + ")" : "null (destroyed)";
         if (v is System.Collections.IEnumerable e)
             return "[" + string.Join(", ", e.Cast<object>().Take(12).Select(Show)) + "]";
         return v.ToString();

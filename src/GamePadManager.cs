@@ -49,8 +49,8 @@ public class GamePadManager : MonoBehaviour {
         for (int i = 0; i < count; i++) {
             GamePadState st = _prevStates [i];
             GamePadState nst = newState [i];
-            // A disconnected pad keeps its last stored state, which still says connected; the
-            // disconnect check compares against that value.
+            // Every pad's new state is stored, connected or not, so an unplugged pad reads as
+            // disconnected and plugging it back in raises the connect event.
             if (nst.isConnected) {
                 nst.dPad.up = GetFixedState (nst.dPad.up, st.dPad.up);
                 nst.dPad.down = GetFixedState (nst.dPad.down, st.dPad.down);
@@ -73,10 +73,10 @@ public class GamePadManager : MonoBehaviour {
                 nst.buttons.b = GetFixedState (nst.buttons.b, st.buttons.b);
                 nst.buttons.x = GetFixedState (nst.buttons.x, st.buttons.x);
                 nst.buttons.y = GetFixedState (nst.buttons.y, st.buttons.y);
-                // The stored state holds edge values, so the next frame compares Pushed or value 3
-                // against new raw values, and GetFixedState gives back the raw value then.
-                _prevStates [i] = nst;
             }
+            // The stored state holds edge values, so the next frame compares Pushed or value 3
+            // against new raw values, and GetFixedState gives back the raw value then.
+            _prevStates [i] = nst;
         }
     }
 

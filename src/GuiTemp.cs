@@ -100,6 +100,7 @@ public class GuiTemp : MonoBehaviour
 		_networkView = GetComponent<NetworkView>();
 		_infos = FindObjectOfType(typeof(MatchInfo)) as MatchInfo;
 
+		_functions.Add(GuiLevel.FirstMenu, delegate { });
 		_functions.Add(GuiLevel.OnlinePlay, OnlinePlay);
 		_functions.Add(GuiLevel.BrowseRoom, BrowseRoom);
 		_functions.Add(GuiLevel.MatchMaking, MatchMaking);
@@ -210,7 +211,7 @@ public class GuiTemp : MonoBehaviour
 
 		GUI.SetNextControlName("CreateRoom");
 		if (GUI.Button(new Rect(Screen.width / 4 - 50, 3 * Screen.height / 4 - 25, 100, 50), "Create Room") ||
-			(Event.current.type == EventType.Repaint && focused == "CreateRoom" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "CreateRoom" && state.buttons.a == ButtonState.Pushed))
 		{		
 			_createRoomMode = true;
 		}
@@ -222,7 +223,7 @@ public class GuiTemp : MonoBehaviour
 
 		GUI.SetNextControlName("BrowseRooms");
 		if (GUI.Button(new Rect(Screen.width / 2 - 50, 3 * Screen.height / 4 - 25, 100, 50), "Browse Rooms") ||
-			(Event.current.type == EventType.Repaint && focused == "BrowseRooms" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "BrowseRooms" && state.buttons.a == ButtonState.Pushed))
 		{
 			_scrollPosition = Vector2.zero;
 			InvokeRepeating("RefreshHostList", 0, 5);
@@ -231,7 +232,7 @@ public class GuiTemp : MonoBehaviour
 
 		GUI.SetNextControlName("MatchMaking");
 		if (GUI.Button(new Rect(3 * Screen.width / 4 - 50, 3 * Screen.height / 4 - 25, 100, 50), "MatchMaking") ||
-			(Event.current.type == EventType.Repaint && focused == "MatchMaking" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "MatchMaking" && state.buttons.a == ButtonState.Pushed))
 		{
 			_guiLevel = GuiLevel.MatchMaking;
 			RefreshHostList();
@@ -239,7 +240,7 @@ public class GuiTemp : MonoBehaviour
 
 		GUI.SetNextControlName("Back");
 		if (GUI.Button(new Rect(Screen.width / 2 - 50, Screen.height - 50, 100, 50), "Back") ||
-			(Event.current.type == EventType.Repaint && focused == "Back" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "Back" && state.buttons.a == ButtonState.Pushed))
 		{
 			_firstMenu.SetActive(true);
 			_guiLevel = GuiLevel.FirstMenu;
@@ -250,20 +251,20 @@ public class GuiTemp : MonoBehaviour
 			switch (focused)
 			{
 				case "Back":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "CreateRoom");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released && state.thumbSticks.left.y.value > 0) GUI.FocusControl("BrowseRooms");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "CreateRoom");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed && state.thumbSticks.left.y.value > 0) GUI.FocusControl("BrowseRooms");
 					break;
 				case "CreateRoom":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "BrowseRooms" : "CreateRoom");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "BrowseRooms" : "CreateRoom");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
 					break;
 				case "BrowseRooms":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "CreateRoom");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "CreateRoom");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
 					break;
 				case "MatchMaking":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "BrowseRooms");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.x.value > 0 ? "MatchMaking" : "BrowseRooms");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed && state.thumbSticks.left.y.value < 0) GUI.FocusControl("Back");
 					break;
 				default:
 					GUI.FocusControl("CreateRoom");
@@ -297,7 +298,7 @@ public class GuiTemp : MonoBehaviour
 			GUI.enabled = false;
 		GUI.SetNextControlName("Launch");
 		if (GUI.Button(new Rect(150, 197, 100, 50), "Launch") ||
-			(Event.current.type == EventType.Repaint && focused == "Launch" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "Launch" && state.buttons.a == ButtonState.Pushed))
 		{
 			if (_room.password.Length >= 4)
 				Network.incomingPassword = _room.password;
@@ -315,7 +316,7 @@ public class GuiTemp : MonoBehaviour
 		GUI.enabled = true;
 		GUI.SetNextControlName("Cancel");
 		if (GUI.Button(new Rect(250, 197, 100, 50), "Cancel") ||
-			(Event.current.type == EventType.Repaint && focused == "Cancel" && state.buttons.a == ButtonState.Released))
+			(Event.current.type == EventType.Repaint && focused == "Cancel" && state.buttons.a == ButtonState.Pushed))
 		{
 			_createRoomMode = false;
 		}
@@ -325,26 +326,26 @@ public class GuiTemp : MonoBehaviour
 			switch (focused)
 			{
 				case "RoomName":
-					if (state.thumbSticks.left.y.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "Launch" : "Password");
+					if (state.thumbSticks.left.y.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "Launch" : "Password");
 					break;
 				case "Password":
-					if (state.thumbSticks.left.y.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "RoomName" : "MaxPlayer");
+					if (state.thumbSticks.left.y.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "RoomName" : "MaxPlayer");
 					break;
 				case "MaxPlayer":
-					if (state.thumbSticks.left.x.state == ButtonState.Released)
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed)
 					{
 						if (state.thumbSticks.left.x.value > 0 && _maxOnlinePlayer < 10) _maxOnlinePlayer++;
 						if (state.thumbSticks.left.x.value < 0 && _maxOnlinePlayer > 2) _maxOnlinePlayer--;
 					}
-					else if (state.thumbSticks.left.y.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "Password" : "Launch");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "Password" : "Launch");
 					break;
 				case "Launch":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl("Cancel");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "MaxPlayer" : "RoomName");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl("Cancel");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "MaxPlayer" : "RoomName");
 					break;
 				case "Cancel":
-					if (state.thumbSticks.left.x.state == ButtonState.Released) GUI.FocusControl("Launch");
-					else if (state.thumbSticks.left.y.state == ButtonState.Released) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "MaxPlayer" : "RoomName");
+					if (state.thumbSticks.left.x.state == ButtonState.Pushed) GUI.FocusControl("Launch");
+					else if (state.thumbSticks.left.y.state == ButtonState.Pushed) GUI.FocusControl(state.thumbSticks.left.y.value > 0 ? "MaxPlayer" : "RoomName");
 					break;
 				default:
 					GUI.FocusControl("Cancel");

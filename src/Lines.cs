@@ -3,14 +3,14 @@ using UnityEngine;
 public class Lines : MonoBehaviour
 {
     LineRenderer lineRenderer;
-    GridPlayer playerScript;
+    GridPlayer2D playerScript;
     
     void Start()
     {
         lineRenderer = gameObject.GetComponent<LineRenderer>();
-        // Start requires an object tagged Player that has a GridPlayer. Without one this throws,
+        // Start requires an object tagged Player that has a GridPlayer2D. Without one this throws,
         // and DrawPath fails every frame.
-        playerScript = GameObject.FindGameObjectWithTag("Player").GetComponent<GridPlayer>();
+        playerScript = GameObject.FindGameObjectWithTag("Player").GetComponent<GridPlayer2D>();
     }
 
     void Update()

@@ -26,7 +26,7 @@ public class MatchMaking : MonoBehaviour {
 	}
 	// Use this for initialization
 	void Start () {
-		Cursor.visible = true;
+		UnityEngine.Cursor.visible = true;
 		foreach(GUIControl gc in _controls){
 			gc.parent = this.gameObject;
 		}

@@ -179,10 +179,10 @@ public class MatchManager : MonoBehaviour {
             }
         }
 
-        if (_gamePaused && !Cursor.visible)
-            Cursor.visible = true;
-        if (!_gamePaused && Cursor.visible)
-            Cursor.visible = false;
+        if (_gamePaused && !UnityEngine.Cursor.visible)
+            UnityEngine.Cursor.visible = true;
+        if (!_gamePaused && UnityEngine.Cursor.visible)
+            UnityEngine.Cursor.visible = false;
     }
 
     void OnGUI() {

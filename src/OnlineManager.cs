@@ -191,6 +191,7 @@ public class OnlineManager : MonoBehaviour {
 
 	public void CreateRoom(string name, string password = "") {
 		_room.Clear();
+		_room.maxPlayers = _maxOnlinePlayer;
 		_room.name = name;
 		_room.password = password;
 

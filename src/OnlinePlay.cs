@@ -32,7 +32,7 @@ public class OnlinePlay : MonoBehaviour {
 	}
 
 	void Start () {
-        Cursor.visible = true;
+        UnityEngine.Cursor.visible = true;
 		foreach(GUIControl ctrl in _controls)
 		{
 			ctrl.parent = gameObject;

@@ -96,7 +96,7 @@ public class RoomMenu : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		Cursor.visible = true;
+		UnityEngine.Cursor.visible = true;
 		foreach (GUIControl ctrl in _controls)
 		{
 			ctrl.parent = gameObject;

@@ -29,7 +29,7 @@ public class ShipController : MonoBehaviour {
     /// <summary>
     /// Built from the current time each time it is read, so the name is taken again at write time.
     /// </summary>
-    private string ScreenshotFileName { get { return string.Format("{0}{1}G.O.D.S\\GODS-{2:yyyy-MM-dd_hh-mm-ss-tt}.png", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Path.DirectorySeparatorChar, DateTime.Now); } }
+    private string ScreenshotFileName { get { return string.Format("{0}{1}G.O.D.S{1}GODS-{2:yyyy-MM-dd_hh-mm-ss-tt}.png", Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Path.DirectorySeparatorChar, DateTime.Now); } }
 
 	void Awake() {
         _networkView = GetComponent<NetworkView>();

@@ -48,15 +48,18 @@ internal static class GridSearch
         if (w > MaxCells || h > MaxCells) return path;
 
         var blocked = new bool[w * h];
-        // A wall is every enabled non-trigger collider on an active object with no rigidbody that is not tagged Ship or Ball.
+        // A wall is every enabled non-trigger collider on an active object, with no rigidbody, not tagged Ship or Ball, whose bounds
+        // span the start's depth; it blocks every cell whose square overlaps its bounds in the plane (thin walls still block).
+        float depth = xz ? start.y : start.z;
         foreach (Collider c in Object.FindObjectsOfType<Collider>())
         {
             if (!c.enabled || c.isTrigger || c.attachedRigidbody != null || c.CompareTag("Ship") || c.CompareTag("Ball")) continue;
             Bounds b = c.bounds;
-            float lx = b.min.x, hx = b.max.x, ly = xz ? b.min.z : b.min.y, hy = xz ? b.max.z : b.max.y;
-            for (int j = Mathf.Max(0, Mathf.FloorToInt(ly - 0.5f) - y0); j < h && y0 + j + 0.5f <= hy; j++)
-                for (int i = Mathf.Max(0, Mathf.FloorToInt(lx - 0.5f) - x0); i < w && x0 + i + 0.5f <= hx; i++)
-                    if (x0 + i + 0.5f >= lx && y0 + j + 0.5f >= ly) blocked[j * w + i] = true;
+            if ((xz ? b.min.y : b.min.z) > depth || (xz ? b.max.y : b.max.z) < depth) continue;
+            int i0 = Mathf.Max(0, Cell(b.min.x) - x0), i1 = Mathf.Min(w - 1, Mathf.CeilToInt(b.max.x) - 1 - x0);
+            int j0 = Mathf.Max(0, Cell(xz ? b.min.z : b.min.y) - y0), j1 = Mathf.Min(h - 1, Mathf.CeilToInt(xz ? b.max.z : b.max.y) - 1 - y0);
+            for (int j = j0; j <= j1; j++)
+                for (int i = i0; i <= i1; i++) blocked[j * w + i] = true;
         }
         foreach (Vector3 p in dynamicObstacles)
         {

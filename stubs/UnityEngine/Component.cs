@@ -7,7 +7,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject _gameObject;
-        internal bool awoken, started, live;
+        internal bool awoken, started, live, destroying;
         public GameObject gameObject
         {
             get { return _gameObject; }
@@ -30,6 +30,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public Component GetComponent(string type) { return _gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
+        public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }

@@ -225,9 +225,12 @@ namespace UnityEngine
             if (obj.destroyed) return;
             if (obj is GameObject go)
             {
-                foreach (GameObject g in Subtree(go).Reverse().ToList())
+                List<GameObject> tree = Subtree(go).Reverse().ToList();
+                foreach (GameObject g in tree)
+                    foreach (Component c in g.components.ToList()) DestroyComponent(c, false);
+                foreach (GameObject g in tree)
                 {
-                    foreach (Component c in g.components.ToList()) DestroyComponent(c);
+                    foreach (Component c in g.components) c.destroyed = true;
                     g.destroyed = true;
                     sceneObjects.Remove(g);
                 }
@@ -236,13 +239,13 @@ namespace UnityEngine
             else if (obj is Transform t) DestroyNow(t.gameObject);
             else if (obj is Component c)
             {
-                DestroyComponent(c);
+                DestroyComponent(c, true);
                 c.gameObject.components.Remove(c);
             }
             else obj.destroyed = true;
         }
 
-        static void DestroyComponent(Component c)
+        static void DestroyComponent(Component c, bool mark)
         {
             if (c.destroyed) return;
             if (c.live)
@@ -252,11 +255,11 @@ namespace UnityEngine
             }
             if (c is MonoBehaviour mb)
             {
-                if (c.awoken) Call(c, "OnDestroy");
+                if (c.awoken && !c.destroying) { c.destroying = true; Call(c, "OnDestroy"); }
                 StopCoroutines(mb, x => true);
                 invokes.RemoveAll(i => i.owner == mb);
             }
-            c.destroyed = true;
+            c.destroyed = mark;
         }
 
         // ---- messages ----

@@ -1,0 +1,9 @@
+public enum BonusType : byte
+{
+    BouncingFire,
+    DoubleFire,
+    GigaLaser,
+    Mine,
+    SuperSpeed,
+    TripleFire
+}

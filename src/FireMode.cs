@@ -1,0 +1,7 @@
+public enum FireMode
+{
+    Simple,
+    Double,
+    Triple,
+    Laser
+}

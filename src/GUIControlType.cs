@@ -1,0 +1,6 @@
+public enum GUIControlType
+{
+    Button,
+    LeftRightSelector,
+    TextField
+}
