@@ -181,12 +181,16 @@ public static class GameScene
             .Set("deltaX", 4f).Set("deltaY", 2.5f).Set("_gridLeftMax", -10f).Set("_gridRightMax", 9.6f)
             .Set("_distanceCamera", distance).Set("_target", null).Set("_grid", grid).Set("_gridScroll", true);
 
-        var presets = new GameSaveInterface.GameSave[5];
-        string[] names = { "Low", "Medium", "High", "Ultra" };
-        for (int i = 0; i < 4; i++)
-            presets[i] = new GameSaveInterface.GameSave(names[i], GraphicManager.VSync.EveryFrame, (GraphicManager.GridResolution)i, (GraphicManager.Antialiasing)i);
-        presets[4] = new GameSaveInterface.GameSave("High", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X);
-        go.AddComponent<GameSaveInterface>().Set("_configFileName", ConfigFileName).Set("_graphicConfig", presets);
+        // The same presets as the options menu's; slot 4 (the player's own) is read from the settings file.
+        var presets = new[]
+        {
+            new GameSaveInterface.GameSave("low", GraphicManager.VSync.None, GraphicManager.GridResolution.Low, GraphicManager.Antialiasing.None),
+            new GameSaveInterface.GameSave("medium", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Medium, GraphicManager.Antialiasing.AA2X),
+            new GameSaveInterface.GameSave("high", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
+            new GameSaveInterface.GameSave("ultra", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Ultra, GraphicManager.Antialiasing.AA8X),
+            new GameSaveInterface.GameSave("custom", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
+        };
+        go.AddComponent<GameSaveInterface>().Set("_configFileName", MenuScene.ConfigFileName).Set("_graphicConfig", presets);
         go.AddComponent<GraphicManager>().Set("_vectorGrid", grid).Set("_camera", follow).Set("configName", "default")
             .Set("graphicConfigs", GraphicConfigs(distance));
 
@@ -199,9 +203,6 @@ public static class GameScene
             "F: follow the ball   Left/Right: next target   H: HUD   I: instructions", Color.white, 0.25f, TextAlign.Center);
         return camera;
     }
-
-    /// <summary>The options menu's settings file, read by GameSaveInterface.</summary>
-    public const string ConfigFileName = "graphics.cfg";
 
     /// <summary>GraphicManager's private presets, one per grid resolution on PC.</summary>
     static object GraphicConfigs(float distance)
