@@ -79,7 +79,7 @@ public class GuiTemp : MonoBehaviour
 
 	private int _maxOnlinePlayer = 10;
 	private Room _room = new Room();
-	private bool _inSearch = true;
+	private bool _inSearch = false;
 
 	private Dictionary<GuiLevel, GuiFunction> _functions = new Dictionary<GuiLevel, GuiFunction>();
 	private GuiLevel _guiLevel;
@@ -235,6 +235,7 @@ public class GuiTemp : MonoBehaviour
 			(Event.current.type == EventType.Repaint && focused == "MatchMaking" && state.buttons.a == ButtonState.Pushed))
 		{
 			_guiLevel = GuiLevel.MatchMaking;
+			_inSearch = true;
 			RefreshHostList();
 		}
 

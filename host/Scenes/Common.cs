@@ -8,7 +8,15 @@ public static class Common
 
     public static void Persistent()
     {
-        Assets.Obj("MatchInfo", null, null, typeof(MatchInfo));
+        // Five computer players a team, as the scene's MatchInfo holds them until a lobby fills it.
+        var players = new PlayerInfo[10];
+        for (int i = 0; i < players.Length; i++)
+        {
+            players[i].ship = i % 5;
+            players[i].unlockedIndex = i % 5;
+            players[i].teamId = i / 5;
+        }
+        Assets.Obj("MatchInfo").AddComponent<MatchInfo>().Set("_players", players);
 
         var ships = new Ship[ShipNames.Length];
         for (int i = 0; i < ships.Length; i++)

@@ -56,6 +56,14 @@ public class GamePrefabs
         return c;
     }
 
+    /// <summary>A rigidbody without gravity: the arena lies in the XY plane.</summary>
+    internal static Rigidbody Body(GameObject go)
+    {
+        Rigidbody rb = go.AddComponent<Rigidbody>();
+        rb.useGravity = false;
+        return rb;
+    }
+
     internal static NetworkView Net(GameObject go, Component observed)
     {
         NetworkView v = go.AddComponent<NetworkView>();
@@ -96,7 +104,7 @@ public class GamePrefabs
         GameObject go = Assets.Obj("Ship");
         go.tag = "Ship";
         go.layer = ShipLayer;
-        go.AddComponent<Rigidbody>();
+        Body(go);
         Sphere(go, 0.6f, false);
         // The tail's particles: the ship's own ParticleSystem and its renderer (ShipFunctions tints both).
         go.AddComponent<ParticleSystem>().startLifetime = 0.5f;
@@ -141,7 +149,7 @@ public class GamePrefabs
         go.tag = "Missile";
         Render(go, Mat("Shot", Color.white));
         Box(go, new Vector3(0.2f, 0.6f, 1f), true);
-        go.AddComponent<Rigidbody>();
+        Body(go);
         Force(go, 0.05f, 0.8f);
         go.AddComponent<MissileMotion>().Set("_speed", 20f).Set("_power", 10).Set("_isLaser", false);
         Assets.Obj("Obstacle", go.transform, null, typeof(DynamicTDGridObject2D));
@@ -154,7 +162,7 @@ public class GamePrefabs
         GameObject go = Assets.Obj("GigaLaser");
         go.tag = "Laser";
         Box(go, new Vector3(1f, 1f, 1f), true);
-        go.AddComponent<Rigidbody>();
+        Body(go);
         go.AddComponent<MissileMotion>().Set("_speed", GigaLaser.speed).Set("_power", 30).Set("_isLaser", true);
 
         GameObject top = Assets.Obj("Top", go.transform, new Vector3(0f, 0.5f, 0f));
@@ -225,12 +233,14 @@ public class GamePrefabs
         return Assets.Prefab(go);
     }
 
-    /// <summary>The arrow shown on the screen's border while a player's ship is off screen; "Glow" takes its colour.</summary>
+    /// <summary>The arrow shown on the screen's border while a player's ship is off screen; "Glow" takes its colour.
+    /// It starts hidden: the ship's renderer shows it when it becomes invisible.</summary>
     static GameObject PlayerTracker()
     {
         GameObject go = Assets.Obj("PlayerTracker");
         go.AddComponent<GUITexture>();
         Assets.Obj("Glow", go.transform, null, typeof(GUITexture));
+        go.SetActive(false);
         return Assets.Prefab(go);
     }
 }

@@ -20,7 +20,6 @@ public static class GameScene
     public static void Build()
     {
         Common.Persistent();
-        FillPlayers();
         GamePrefabs prefabs = GamePrefabs.Build();
 
         // Arena: four walls (non-trigger boxes) and the two goals in front of the side walls.
@@ -46,7 +45,7 @@ public static class GameScene
         ball.layer = BallLayer;
         GamePrefabs.Render(ball, GamePrefabs.Mat("Ball", Color.white));
         GamePrefabs.Sphere(ball, 0.5f, false);
-        ball.AddComponent<Rigidbody>();
+        GamePrefabs.Body(ball);
         GamePrefabs.Force(ball, 0.2f, 1.5f, grid);
         BallBehaviour ballBehaviour = ball.AddComponent<BallBehaviour>()
             .Set("_centerTimer", 0.25f).Set("_releaseForce", 20f).Set("_restTime", 0.5f).Set("_resetTime", 0.5f)
@@ -113,23 +112,6 @@ public static class GameScene
         GameObject fps = Assets.Obj("FPS", null, new Vector3(0.01f, 0.98f, 0f));
         GUIText fpsText = fps.AddComponent<GUIText>();
         fps.AddComponent<FPSDisplay>().Set("myText", fpsText).Set("fps", true);
-    }
-
-    /// <summary>The scene's own MatchInfo (dropped in its Awake when one persists from the menus) holds
-    /// ten computer players, five a team, so the level can be started on its own.</summary>
-    static void FillPlayers()
-    {
-        MatchInfo[] infos = UnityEngine.Object.FindObjectsOfType<MatchInfo>();
-        MatchInfo mine = infos[infos.Length - 1];
-        var players = new PlayerInfo[10];
-        for (int i = 0; i < players.Length; i++)
-        {
-            players[i].ship = i % 5;
-            players[i].unlockedIndex = i % 5;
-            players[i].teamId = i / 5;
-            players[i].isPlayer = false;
-        }
-        mine.Set("_players", players);
     }
 
     static Transform Wall(string name, GameObject arena, Vector3 position, Vector3 size, Material material)

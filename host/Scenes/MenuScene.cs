@@ -86,7 +86,7 @@ public static class MenuScene
         var colors = new[] { Color.red, Color.blue, Color.green, Color.yellow, Color.white };
         var panels = new GameObject[5];
         for (int i = 0; i < 5; i++)
-            panels[i] = PlayerPanel(i < 4 ? "Pad" + (i + 1) : "Mouse", localPlay.transform, new Vector3(-14f + 7f * i, -7f, 0f), i);
+            panels[i] = PlayerPanel(i < 4 ? "Pad" + (i + 1) : "Mouse", localPlay.transform, new Vector3(-12f + 6f * i, -7f, 0f));
 
         localPlay.AddComponent<LocalPlay>().Set("_shipDisplayPrefab", Assets.Prefab(shipDisplay))
             .Set("_interogationMark", Assets.Texture("QuestionMark")).Set("_selectorPrefab", Assets.Prefab(selector))
@@ -94,7 +94,7 @@ public static class MenuScene
     }
 
     /// <summary>One player's stat panel: the names LocalPlay looks up under it.</summary>
-    static GameObject PlayerPanel(string name, Transform parent, Vector3 position, int index)
+    static GameObject PlayerPanel(string name, Transform parent, Vector3 position)
     {
         GameObject panel = Assets.Obj(name, parent, position);
         Transform t = panel.transform;
@@ -103,8 +103,8 @@ public static class MenuScene
         string[] stats = { "Life", "Speed", "Rate", "Dmg" };
         for (int s = 0; s < stats.Length; s++)
         {
-            GameObject stat = Assets.Obj(stats[s], t, new Vector3(-2.8f, 0.8f - 0.6f * s, 0f));
-            Plane("Value", stat.transform, new Vector3(4f, 0f, 0f), 1f).transform.localScale = new Vector3(3f, 0.3f, 1f);
+            GameObject stat = Assets.Obj(stats[s], t, new Vector3(-2.6f, 0.8f - 0.6f * s, 0f));
+            Plane("Value", stat.transform, new Vector3(4.1f, 0f, 0f), 1f).transform.localScale = new Vector3(2.4f, 0.3f, 1f);
             Assets.Text("Label", stat.transform, Vector3.zero, stats[s].ToLower(), Color.white, 0.4f);
         }
         Arrow("TeamLeft", t, new Vector3(-1.8f, 2.2f, 0f), false, 0.6f);

@@ -77,6 +77,8 @@ namespace UnityEngine
             finally { suspended--; }
             foreach (GameObject go in sceneObjects.ToList())
                 if (go.transform.parent == null) Refresh(go);
+            // What the new scene's Awake destroyed is gone before its first frame.
+            RunDestroys();
             LevelLoaded?.Invoke();
         }
 
@@ -132,14 +134,19 @@ namespace UnityEngine
             foreach (MonoBehaviour b in LiveBehaviours()) if (b.live && b.started) Call(b, "LateUpdate");
             Safe(RenderStep);
             Safe(GUIStep);
+            RunDestroys();
+            Safe(EndOfFrame);
+            if (pendingLevel >= 0) LoadLevelNow(pendingLevel);
+        }
+
+        static void RunDestroys()
+        {
             foreach (var d in destroys.ToList())
                 if (d.Value <= Time.time + 1e-5f)
                 {
                     destroys.Remove(d);
                     if (d.Key) DestroyNow(d.Key);
                 }
-            Safe(EndOfFrame);
-            if (pendingLevel >= 0) LoadLevelNow(pendingLevel);
         }
 
         static void Safe(Action phase)
