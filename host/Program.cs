@@ -158,6 +158,8 @@ public static class Program
     {
         var sb = new StringBuilder();
         sb.AppendLine("level " + Application.loadedLevelName + ", time " + Time.time.ToString("F2") + "s");
+        sb.AppendLine("screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : " windowed")
+            + ", vsync " + QualitySettings.vSyncCount + ", antialiasing " + QualitySettings.antiAliasing);
         var active = Runtime.LiveObjects().Where(g => g.activeInHierarchy).ToList();
         sb.AppendLine("objects:");
         foreach (GameObject go in active.Where(g => g.transform.parent == null || g.GetComponent<Renderer>() == null || g.transform.parent.GetComponent<my3DText>() == null))
@@ -191,13 +193,19 @@ public static class Program
         return sb.ToString();
     }
 
-    static string Show(object v)
+    static string Show(object v) { return Show(v, 0); }
+    static string Show(object v, int depth)
     {
         if (v == null) return "null";
         if (v is string s) return "\"" + s + "\"";
         if (v is UnityEngine.Object o) return o ? o.name + " (" + o.GetType().Name + ")" : "null (destroyed)";
         if (v is System.Collections.IEnumerable e)
-            return "[" + string.Join(", ", e.Cast<object>().Take(12).Select(Show)) + "]";
+            return "[" + string.Join(", ", e.Cast<object>().Take(12).Select(x => Show(x, depth))) + "]";
+        // The game's and the pad library's structs and plain classes show their fields.
+        Type t = v.GetType(), owner = t.GetMethod("ToString", Type.EmptyTypes).DeclaringType;
+        if (depth < 5 && !(v is Delegate) && t.Assembly != typeof(object).Assembly && (owner == typeof(object) || owner == typeof(ValueType)))
+            return "{" + string.Join(", ", t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Select(f => f.Name + "=" + Show(f.GetValue(v), depth + 1))) + "}";
         return v.ToString();
     }
 }

@@ -308,6 +308,7 @@ public class GuiTemp : MonoBehaviour
 
 			StartServer();
 			_room.Clear();
+			_room.maxPlayers = _maxOnlinePlayer;
 			_createRoomMode = false;
 			_scrollPosition = Vector2.zero;
 			_scrollPositionChat = Vector2.zero;

@@ -113,9 +113,9 @@ public class MissileMotion : MonoBehaviour {
                         SphereCollider block = (SphereCollider)col;
                         Vector2 relPos = transform.position - (block.transform.position + block.center);
 
-                        // For spheres the normal is the offset from the center; Reflect normalizes
-                        // it, so its length does not matter.
-                        Vector2 direction = Vector3.Reflect(transform.rotation * Vector3.up, relPos);
+                        // For spheres the normal is the offset from the center, made unit length
+                        // for Reflect.
+                        Vector2 direction = Vector3.Reflect(transform.rotation * Vector3.up, relPos.normalized);
 
                         transform.rotation = Quaternion.Euler(0, 0, Vector2.Angle(Vector2.up, direction) * (direction.x > 0 ? -1 : 1));
 

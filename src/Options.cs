@@ -236,7 +236,8 @@ public class Options : MonoBehaviour {
 		_gameSave.graphicConfig [4] = newQualitySetting;
 		_gameSave.SaveConfig ();
 		QualitySettings.vSyncCount = (int)newQualitySetting.vsync;
-		QualitySettings.antiAliasing = (int)newQualitySetting.antiAliasing;
+		// QualitySettings takes the sample count (0, 2, 4 or 8), not the enum's index.
+		QualitySettings.antiAliasing = newQualitySetting.antiAliasing == GraphicManager.Antialiasing.None ? 0 : 1 << (int)newQualitySetting.antiAliasing;
 		if(_resolution.selectedValue != "" + Screen.width + 'x' + Screen.height ||
 		   Screen.fullScreen != System.Convert.ToBoolean(_fullscreen.selected))
 		{

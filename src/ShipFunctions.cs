@@ -298,6 +298,7 @@ public class ShipFunctions : MonoBehaviour
 		_laserSphere = transform.FindChild("LaserSphere").gameObject;
 		_laserSphere.GetComponent<Renderer>().material.color = _color;
 
+		_explodeMaterial = new Material(_explodeMaterial);
 		_explodeMaterial.color = _color;
 
 		_cachedBall = MatchManager.self.ball.GetComponent<BallBehaviour>();

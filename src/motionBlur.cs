@@ -50,8 +50,7 @@ public class motionBlur : MonoBehaviour
 			GL.End ();
 		}
 		GL.PopMatrix ();
-		// Frees the previous texture before reading the new frame into one sized to this camera.
-		Object.DestroyImmediate(tex);
+		// Reads the new frame into a texture sized to this camera; the previous one is kept for the blend.
 		tex = new Texture2D (Mathf.FloorToInt (GetComponent<Camera>().pixelWidth), Mathf.FloorToInt (GetComponent<Camera>().pixelHeight));
 		tex.filterMode = filterMode;
 		tex.ReadPixels (new Rect (0, 0, GetComponent<Camera>().pixelWidth, GetComponent<Camera>().pixelHeight), 0, 0);
@@ -68,6 +67,8 @@ public class motionBlur : MonoBehaviour
 				tex.SetPixel(c, r, Color.Lerp(oldTex.GetPixel(c, r), tex.GetPixel(c, r), 0.5f));
 			}
 		}
+		// The previous frame is freed once blended in (on the first frame it is this one).
+		if (oldTex != tex) Object.DestroyImmediate(oldTex);
 		oldTex = tex;
 	}
 	

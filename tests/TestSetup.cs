@@ -18,7 +18,7 @@ public abstract class GameTest : IDisposable
         Application.persistentDataPath = _data;
     }
 
-    /// <summary>Loads a level by name and runs its first frame.</summary>
+    /// <summary>Loads a level by name at the end of a frame, as Application.LoadLevel does: its objects are awake; Start comes with the next frame.</summary>
     protected void Load(string level)
     {
         Application.LoadLevel(level);

@@ -184,16 +184,18 @@ public class GamePrefabs
         return Assets.Prefab(go);
     }
 
-    /// <summary>An explosion: a flash whose light fades out, and a wave through the grid.</summary>
+    /// <summary>An explosion: a flash whose light fades out and goes first, and a wave through the grid
+    /// that then takes the explosion away, freeing the tinted copy of its material.</summary>
     static GameObject Explosion()
     {
         GameObject go = Assets.Obj("Explosion");
         Render(go, Mat("Explosion", Color.white));
         Force(go, 10f, 4f);
-        Light light = Lamp(Assets.Obj("Light", go.transform, new Vector3(0f, 0f, -1f)), Color.white, 8f);
+        Light light = Lamp(Assets.Obj("Light", go.transform, new Vector3(0f, 0f, -1f)), Color.white, 3.2f);
         go.AddComponent<AudioSource>().clip = Assets.Clip("ExplosionSound", 1.5f);
         go.AddComponent<GridWaveEffect>().Set("_waveMovement", Curve(0f, 0f, 0.2f, 1f, 1f, 0f)).Set("_time", 1f).Set("_diviseurDebug", 1f);
-        go.AddComponent<TimedDestroy>().Set("_timeBeforeDeath", 2f).Set("_light", light);
+        go.AddComponent<AutoDestroyMaterial>();
+        light.gameObject.AddComponent<TimedDestroy>().Set("_timeBeforeDeath", 0.8f).Set("_light", light);
         return Assets.Prefab(go);
     }
 
@@ -205,7 +207,10 @@ public class GamePrefabs
         Render(go, Mat("Mine", Color.white));
         Sphere(go, 0.8f, true);
         Force(go, 0.3f, 1.5f);
-        go.AddComponent<AudioSource>().clip = Assets.Clip("MineSound", 1f);
+        // Its hum loops until the mine goes.
+        AudioSource hum = go.AddComponent<AudioSource>();
+        hum.clip = Assets.Clip("MineSound", 1f);
+        hum.loop = true;
         go.AddComponent<MineFunctions>().Set("_explosionPrefab", explosion).Set("_distortionDelay", 0.5f);
         Assets.Obj("Obstacle", go.transform, null, typeof(DynamicTDGridObject2D));
         return Assets.Prefab(go);

@@ -105,7 +105,11 @@ public static class GameScene
         // Music: the intro once, then the loop on the second source.
         GameObject music = Assets.Obj("Music");
         music.AddComponent<AudioSource>().playOnAwake = false;
-        music.AddComponent<AudioSource>().playOnAwake = false;
+        AudioSource loop = music.AddComponent<AudioSource>();
+        loop.playOnAwake = false;
+        // The loop's source loops and starts silent; LoopWithIntro turns it up.
+        loop.loop = true;
+        loop.volume = 0f;
         music.AddComponent<LoopWithIntro>().Set("_intro", Assets.Clip("MatchIntro", 8f)).Set("_loop", Assets.Clip("MatchLoop", 60f));
 
         // Frame rate display in the screen's top left corner.

@@ -47,6 +47,10 @@ public static class MenuScene
     static void BuildMusic()
     {
         GameObject music = Assets.Obj("Music", null, null, typeof(AudioSource), typeof(AudioSource));
+        // The loop's source loops and starts silent; LoopWithIntro turns it up.
+        AudioSource loop = music.GetComponents<AudioSource>()[1];
+        loop.loop = true;
+        loop.volume = 0f;
         music.AddComponent<LoopWithIntro>().Set("_intro", Assets.Clip("MenuIntro", 8f)).Set("_loop", Assets.Clip("MenuLoop", 32f));
     }
 

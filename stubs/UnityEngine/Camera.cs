@@ -1,4 +1,4 @@
-// Stand-in for Unity's Camera and Screen: projection math, per-frame visibility messages and OnPostRender, no pixels drawn.
+// Stand-in for Unity's Camera and Screen: projection math, per-frame visibility messages and OnPostRender; a render only clears.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -117,8 +117,19 @@ namespace UnityEngine
             return new Ray(origin, direction);
         }
 
-        /// <summary>Renders now: nothing is drawn (a target texture stays blank); OnPostRender is raised.</summary>
-        public void Render() { Runtime.Send(gameObject, "OnPostRender", new object[0], true); }
+        /// <summary>Renders now: the target (targetTexture, else the screen) is cleared to the opaque background colour
+        /// (Skybox too: there is no skybox), nothing else is drawn; OnPostRender is raised.</summary>
+        public void Render()
+        {
+            if (clearFlags == CameraClearFlags.Skybox || clearFlags == CameraClearFlags.SolidColor)
+            {
+                Color c = backgroundColor;
+                c.a = 1f;
+                if (targetTexture != null) targetTexture.image = c;
+                else Screen.image = c;
+            }
+            Runtime.Send(gameObject, "OnPostRender", new object[0], true);
+        }
 
         // True when the renderer's bounds are not entirely outside one of the view frustum's planes.
         internal bool Sees(Renderer r)
@@ -198,6 +209,8 @@ namespace UnityEngine
         public static int width { get { return _width; } }
         public static int height { get { return _height; } }
         public static bool fullScreen;
+        /// <summary>The colour the screen was last cleared to (black before any render).</summary>
+        internal static Color image = Color.black;
         public static Resolution currentResolution
         {
             get { return new Resolution { width = _width, height = _height, refreshRate = 60 }; }
@@ -224,6 +237,6 @@ namespace UnityEngine
         }
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
 
-        internal static void Reset() { SetResolution(1280, 720, false); }
+        internal static void Reset() { SetResolution(1280, 720, false); image = Color.black; }
     }
 }

@@ -37,8 +37,9 @@ namespace UnityEngine
 
             public override string ToString()
             {
-                string s = "#" + index + " " + kind + " \"" + (text ?? "").Replace("\n", "\\n") + "\"";
+                string s = kind + " \"" + (text ?? "").Replace("\n", "\\n") + "\"";
                 if (name != null) s += " name=" + name;
+                if (name != null && name == focused) s += " focused";
                 if (value != null) s += " value=" + value;
                 if (!enabled) s += " disabled";
                 if (color != Color.white) s += " color=" + color;
@@ -59,7 +60,8 @@ namespace UnityEngine
         internal static List<Control> lastFrame = new List<Control>();
         static List<Control> drawing;
         static Click click;
-        static bool setting;
+        static bool setting, modalShown, modalBefore;
+        static int modalDepth;
         static int counter;
         internal static string nextName;
         internal static string focused = "";
@@ -81,7 +83,8 @@ namespace UnityEngine
             lastFrame = new List<Control>();
             drawing = null;
             click = null;
-            setting = false;
+            setting = modalShown = modalBefore = false;
+            modalDepth = 0;
             counter = 0;
             nextName = null;
             focused = "";
@@ -92,6 +95,9 @@ namespace UnityEngine
         static void Step()
         {
             List<MonoBehaviour> scripts = Runtime.LiveBehaviours().Where(b => Runtime.HasMethod(b, "OnGUI")).ToList();
+            // A modal window shown in the last Repaint takes the input of this frame from every other control.
+            modalBefore = modalShown;
+            modalShown = false;
             setting = sets.Count > 0;
             if (setting && clicks.Count == 0) clicks.Add(new Click { button = 0 });
             foreach (Click c in clicks.ToList())
@@ -162,21 +168,32 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>True once, in the MouseUp pass, for the first enabled control the queued click names.</summary>
+        static bool Blocked(Control c) { return !c.enabled || (modalBefore && modalDepth == 0); }
+
+        /// <summary>True once, in the MouseUp pass, for the first enabled control the queued click names
+        /// (by its label, with line breaks written \n as the dump shows them, or by #N).</summary>
         internal static bool Clicked(Control c)
         {
-            if (click == null || !c.enabled || Event.current.type != EventType.MouseUp) return false;
-            if (click.target != c.text && click.target != "#" + c.index) return false;
+            if (click == null || Blocked(c) || Event.current.type != EventType.MouseUp) return false;
+            if (click.target != c.text && click.target != c.text.Replace("\n", "\\n") && click.target != "#" + c.index) return false;
             click = null;
             Event.current.Use();
             return true;
         }
 
+        internal static void BeginModal()
+        {
+            modalDepth++;
+            if (Event.current.type == EventType.Repaint) modalShown = true;
+        }
+
+        internal static void EndModal() { modalDepth--; }
+
         /// <summary>The value a guiset gave this control (by control name or #N), for every pass of that frame.</summary>
         internal static bool Set(Control c, out string value)
         {
             value = null;
-            if (!setting || !c.enabled) return false;
+            if (!setting || Blocked(c)) return false;
             return (c.name != null && sets.TryGetValue(c.name, out value)) || sets.TryGetValue("#" + c.index, out value);
         }
     }
@@ -230,8 +247,8 @@ namespace UnityEngine
         public static void Box(Rect position, GUIContent content) { Box(position, content, skin.box); }
         public static void Box(Rect position, GUIContent content, GUIStyle style) { GUIRecord.Draw("box", content.text, style, false); }
 
-        public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+        public static void DrawTexture(Rect position, Texture image) { DrawTexture(position, image, ScaleMode.StretchToFill); }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { GUIRecord.Draw("texture", image ? image.name : "", null, false); }
 
         // ---- buttons ----
         public static bool Button(Rect position, string text) { return Button(position, new GUIContent(text), skin.button); }
@@ -305,18 +322,20 @@ namespace UnityEngine
         // ---- windows, groups, scroll views ----
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text); }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, text); }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text); }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, text); }
+        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text, true); }
+        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, text, true); }
 
-        static Rect DoWindow(int id, Rect clientRect, WindowFunction func, string text)
+        static Rect DoWindow(int id, Rect clientRect, WindowFunction func, string text, bool modal = false)
         {
             GUIRecord.Draw("window", text, skin.window, false);
+            if (modal) GUIRecord.BeginModal();
             bool e = enabled;
             Color c = color, bg = backgroundColor, ct = contentColor;
             Matrix4x4 m = matrix;
             try { func(id); }
             finally
             {
+                if (modal) GUIRecord.EndModal();
                 enabled = e; color = c; backgroundColor = bg; contentColor = ct; matrix = m;
             }
             return clientRect;

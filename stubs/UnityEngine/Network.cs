@@ -20,7 +20,7 @@ namespace UnityEngine
     {
         internal int index;
         public NetworkPlayer(int index) { this.index = index; }
-        public string ipAddress { get { return "127.0.0.1"; } }
+        public string ipAddress { get { return "192.168.0." + (index + 1); } }
         public int port { get { return 4242 + index; } }
         public string guid { get { return index.ToString(); } }
         public override string ToString() { return index.ToString(); }
@@ -61,7 +61,9 @@ namespace UnityEngine
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
         {
-            Runtime.BeforeFrame += Deliver;
+            // Incoming events are handled at the end of the frame they arrive in: a menu they open starts in
+            // the next frame, after the commands typed in between (the remote side's first replies).
+            Runtime.EndOfFrame += Deliver;
             Runtime.OnReset += Reset;
         }
 
@@ -117,11 +119,15 @@ namespace UnityEngine
             HostData room = host == null ? null : MasterServer.Find(host);
             if (room != null) room.Refresh();
             Runtime.Print("net> Connect " + Format(host == null ? null : host.gameName));
-            if (room == null) Raise("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
-            else if ((room.password ?? "") != "" && room.password != (password ?? ""))
-                Raise("OnFailedToConnect", NetworkConnectionError.InvalidPassword);
-            else if (room.connectedPlayers >= room.playerLimit)
-                Raise("OnFailedToConnect", NetworkConnectionError.TooManyConnectedPlayers);
+            NetworkConnectionError refused = room == null ? NetworkConnectionError.ConnectionFailed
+                : (room.password ?? "") != "" && room.password != (password ?? "") ? NetworkConnectionError.InvalidPassword
+                : room.connectedPlayers >= room.playerLimit ? NetworkConnectionError.TooManyConnectedPlayers
+                : NetworkConnectionError.NoError;
+            if (refused != NetworkConnectionError.NoError)
+            {
+                Runtime.Print("net: connection refused, " + refused);
+                Raise("OnFailedToConnect", refused);
+            }
             else
             {
                 peerType = NetworkPeerType.Client;
@@ -205,9 +211,18 @@ namespace UnityEngine
             Raise("OnDisconnectedFromServer", NetworkDisconnection.LostConnection);
         }
 
+        // A remote message comes after the events that arrived before it.
+        static bool Arrive()
+        {
+            if (peerType == NetworkPeerType.Disconnected) { Runtime.Print("net: not connected"); return false; }
+            Deliver();
+            return true;
+        }
+
         /// <summary>`peer rpc VIEWID METHOD ARGS...`: a remote RPC reaches that view.</summary>
         public static void RemoteRPC(int viewId, string method, string[] args)
         {
+            if (!Arrive()) return;
             NetworkView view = FindView(viewId);
             if (view != null) view.Receive(method, args ?? new string[0], true, RemoteSender(view));
         }
@@ -215,6 +230,7 @@ namespace UnityEngine
         /// <summary>`peer instantiate`: a remote Network.Instantiate; the views get ids viewId, viewId+1...</summary>
         public static GameObject RemoteInstantiate(GameObject prefab, int viewId, int owner, Vector3 position)
         {
+            if (!Arrive()) return null;
             var go = (GameObject)Object.Instantiate(prefab, position, prefab.transform.rotation);
             foreach (NetworkView view in go.GetComponentsInChildren<NetworkView>(true))
                 view.SetId(viewId++, new NetworkPlayer(owner));
@@ -224,6 +240,7 @@ namespace UnityEngine
         /// <summary>`peer state VIEWID V...`: a remote OnSerializeNetworkView stream for that view.</summary>
         public static void RemoteState(int viewId, string[] values)
         {
+            if (!Arrive()) return;
             NetworkView view = FindView(viewId);
             if (view == null) return;
             if (!(view.observed is MonoBehaviour)) { Runtime.Print("net: view " + viewId + " observes no script"); return; }

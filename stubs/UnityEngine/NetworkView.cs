@@ -29,7 +29,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<int, NetworkView> views = new Dictionary<int, NetworkView>();
         internal static readonly Dictionary<int, string> lastState = new Dictionary<int, string>();
-        static int nextSceneId = 1, nextInstantiatedId = 1000;
+        static int nextSceneId = 1, nextInstantiatedId = 1000, sendFrame;
 
         internal NetworkViewID _viewID;
         public Component observed;
@@ -39,7 +39,7 @@ namespace UnityEngine
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
         {
-            Runtime.LevelLoaded += AssignIds;
+            Runtime.LevelLoaded += LevelIds;
             Runtime.BeforeFrame += AssignIds;
             Runtime.EndOfFrame += SendStates;
         }
@@ -50,6 +50,7 @@ namespace UnityEngine
             lastState.Clear();
             nextSceneId = 1;
             nextInstantiatedId = 1000;
+            sendFrame = 0;
         }
 
         public NetworkViewID viewID
@@ -66,7 +67,15 @@ namespace UnityEngine
         // A clone carries its original's id until it gets its own.
         bool Registered { get { return _viewID.id != 0 && views.TryGetValue(_viewID.id, out NetworkView v) && ReferenceEquals(v, this); } }
 
-        // Scene views get ids 1, 2, 3... in creation order, the first time any id is needed.
+        // Scene views get ids 1, 2, 3... in creation order, the first time any id is needed; each level
+        // numbers its own from 1 on (skipping ids still held, e.g. by DontDestroyOnLoad objects), so every
+        // peer that loads it gives its views the same ids.
+        static void LevelIds()
+        {
+            nextSceneId = 1;
+            AssignIds();
+        }
+
         static void AssignIds()
         {
             foreach (GameObject go in Runtime.LiveObjects())
@@ -81,7 +90,13 @@ namespace UnityEngine
             return counter++;
         }
 
-        internal static int NextInstantiatedId() { return Free(ref nextInstantiatedId); }
+        // Each player allocates from its own range (the server from 1000, player N from 1000 * (N + 1)).
+        internal static int NextInstantiatedId()
+        {
+            int first = 1000 * (Network.player.index + 1);
+            if (nextInstantiatedId < first || nextInstantiatedId >= first + 1000) nextInstantiatedId = first;
+            return Free(ref nextInstantiatedId);
+        }
 
         internal void SetId(int id, NetworkPlayer owner)
         {
@@ -113,7 +128,8 @@ namespace UnityEngine
             if (mode != RPCMode.Server || Network.isClient)
                 Network.Send("RPC " + name + "(" + string.Join(", ", args.Select(Network.Format)) + ")", mode.ToString(),
                     " view " + viewID, mode == RPCMode.OthersBuffered || mode == RPCMode.AllBuffered);
-            if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer))
+            // To Server from the server itself goes nowhere (the game calls the method itself there).
+            if (mode == RPCMode.All || mode == RPCMode.AllBuffered)
                 Receive(name, args, false, Network.player);
         }
 
@@ -183,9 +199,10 @@ namespace UnityEngine
         }
 
         // ---- state ----
+        // At Unity's default send rate, 15 a second: every 4th frame.
         static void SendStates()
         {
-            if (!Network.HasPeers) return;
+            if (!Network.HasPeers || ++sendFrame % 4 != 0) return;
             foreach (GameObject go in Runtime.LiveObjects())
             {
                 if (!go.activeInHierarchy) continue;

@@ -80,19 +80,21 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        /// <summary>Copies from the active render texture, or else the screen; both hold a blank image (black, alpha 1).</summary>
+        /// <summary>Copies from the active render texture, or else the screen; both hold a blank image of the colour the
+        /// last camera render cleared them to (black before any).</summary>
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             RenderTexture rt = RenderTexture.active;
             int srcW = rt != null ? rt.width : Screen.width, srcH = rt != null ? rt.height : Screen.height;
+            Color image = rt != null ? rt.image : Screen.image;
             int x0 = (int)source.x, y0 = (int)source.y, w = (int)source.width, h = (int)source.height;
             for (int j = 0; j < h; j++)
                 for (int i = 0; i < w; i++)
                 {
                     int sx = x0 + i, sy = y0 + j;
                     if (sx < 0 || sy < 0 || sx >= srcW || sy >= srcH) continue;
-                    SetPixel(destX + i, destY + j, Color.black);
+                    SetPixel(destX + i, destY + j, image);
                 }
         }
 
@@ -169,6 +171,7 @@ namespace UnityEngine
     {
         int _width, _height;
         public int depth;
+        internal Color image = Color.black;
         /// <summary>The render target that ReadPixels reads from; null is the screen.</summary>
         public static RenderTexture active;
 
