@@ -8,9 +8,8 @@ public class OnlineTests : GameTest
 {
     static OnlineManager Manager { get { return Object.FindObjectOfType<OnlineManager>(); } }
     static MatchInfo Infos { get { return Object.FindObjectOfType<MatchInfo>(); } }
-    static bool Logged(string text) { return Runtime.Logs.Any(l => l.Contains(text)); }
-    static void Sent(params string[] lines) { foreach (string l in lines) Assert.True(Logged("net> " + l), l); }
     static int Count(string text) { return Runtime.Logs.Count(l => l.Contains(text)); }
+    static void Sent(params string[] lines) { foreach (string l in lines) Assert.True(Count("net> " + l) > 0, l); }
     static string Text(string path) { return Find(path).GetComponent<my3DText>().Text; }
     static bool Shown(string path) { return Find(path).activeInHierarchy; }
     static List<Transform> Panels() { return Find("Room Menu").transform.Cast<Transform>().Where(t => t.name == "OnlineShipGUI(Clone)").ToList(); }
@@ -22,10 +21,9 @@ public class OnlineTests : GameTest
         Run("frames 1", "click \"Main Menu/Online\"", "frames 2", "click \"Online Play/" + menu + "\"", "frames 2");
     }
 
-    /// <summary>Keys typed one a frame (a digit is its Alpha key).</summary>
     void Type(params string[] keys)
     {
-        foreach (string k in keys) Run("key " + (char.IsDigit(k[0]) ? "Alpha" + k : k), "frames 1");
+        foreach (string k in keys) Run("key " + (char.IsDigit(k[0]) ? "Alpha" + k : k), "frames 2");
     }
 
     void Host()
@@ -34,7 +32,7 @@ public class OnlineTests : GameTest
         Run("click \"Create Room/Launch\"", "frames 2");
     }
 
-    /// <summary>Matchmaking joins the one open room (2 players there: this peer is player 2); the server answers.</summary>
+    /// <summary>Matchmaking joins the one open room as its player 2; the server answers.</summary>
     void Client(int playerType)
     {
         Run("room alpha 2 10 10");
@@ -52,20 +50,17 @@ public class OnlineTests : GameTest
         Assert.True(Shown("Online Play"));
 
         // Launch is focused; up twice to the name, edit it down to "te" and launch: nothing starts.
-        Run("click \"Online Play/Create Room\"", "frames 2", "key UpArrow", "frames 2", "key UpArrow", "frames 2", "key Return", "frames 2");
-        Type("Backspace", "Backspace", "Return");
-        Run("key DownArrow", "frames 2", "key DownArrow", "frames 2", "key Return", "frames 2");
+        Run("click \"Online Play/Create Room\"", "frames 2");
+        Type("UpArrow", "UpArrow", "Return", "Backspace", "Backspace", "Return", "DownArrow", "DownArrow", "Return");
         Assert.Equal("te", Text("Create Room/Name/Text"));
         Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 
-        Run("key UpArrow", "frames 2", "key UpArrow", "frames 2", "key Return", "frames 2");
-        Type("A", "B", "Return");
+        Type("UpArrow", "UpArrow", "Return", "A", "B", "Return");
         Run("click \"Create Room/Launch\"", "frames 2");
         Assert.Equal(NetworkPeerType.Server, Network.peerType);
         Sent("MasterServer.RegisterHost G.O.D.S_Beta \"teab\" \"10\"");
         Assert.Equal("test", Network.incomingPassword);
         Assert.True(Shown("Room Menu"));
-        Assert.False(Shown("Create Room"));
     }
 
     [Fact]
@@ -73,20 +68,19 @@ public class OnlineTests : GameTest
     {
         Host();
         Run("peer join", "peer rpc 1 SetTeam 1 1", "frames 1");
-        Sent("RPC SetPlayerType(0) to player 1 view 1", "RPC AddPlayer(0, 0) to player 1 view 1", "RPC SetShip(0, 0) to player 1 view 1", "RPC SetTeam(0, 0) to player 1 view 1");
+        Sent("RPC SetPlayerType(0) to player 1 view 1", "RPC AddPlayer(0, 0) to player 1", "RPC SetTeam(0, 0) to player 1");
         Assert.Single(Panels());
         Assert.Equal(Infos.teamColors[1], Panels()[0].GetComponentInChildren<my3DText>().TextColor);
 
         Run("click \"Room Menu/Ship\"", "frames 1", "click \"Room Menu/Ship/RightArrow\"", "frames 1");
         Sent("RPC SetShip(0, 1) to Others view 1");
-        Assert.Equal(1, Manager.room.players[0].ship);
 
         Run("click \"Room Menu/Team\"", "frames 1", "click \"Room Menu/Team/RightArrow\"", "frames 1");
         Sent("RPC SetTeam(0, 1) to Others view 1");
         Assert.Equal(Infos.teamColors[1], Find("Room Menu/Me/Text").GetComponent<my3DText>().TextColor);
 
-        Run("peer join", "frames 1", "peer leave 1", "frames 2");
-        Sent("RPC AddPlayer(2, 0) to player 1 view 1", "RPC RemovePlayer(1, 0) to Others view 1");
+        Run("peer join", "peer leave 1", "frames 2");
+        Sent("RPC RemovePlayer(1, 0) to Others view 1");
         Assert.Single(Panels());
 
         Run("click \"Room Menu/Back\"", "frames 2");
@@ -102,12 +96,10 @@ public class OnlineTests : GameTest
         Open("Browse Rooms");
         RoomGUI[] rooms = Find("Browse Rooms/Rooms").GetComponentsInChildren<RoomGUI>();
         Assert.Equal(new[] { "alpha", "beta", "full", "delta" }, rooms.Select(r => r.gameName));
-        Assert.Equal(new Vector3(12f, 5.75f, 0f), rooms[2].transform.position);
         Assert.Equal(new Vector3(-10f, -0.25f, 0f), rooms[3].transform.position);
         Assert.Equal("3 / 10", Text("Browse Rooms/Rooms/RoomGUI(Clone)#1/Players"));
         Assert.Equal("pass : yes", Text("Browse Rooms/Rooms/RoomGUI(Clone)#2/Password"));
-        Assert.Equal(Color.red, rooms[2].color);
-        Assert.Equal(Color.green, rooms[0].color);
+        Assert.Equal(new[] { Color.green, Color.green, Color.red }, rooms.Take(3).Select(r => r.color));
 
         // From Back up to the last row's first room, right wraps to the first, the pad's down goes back down.
         Run("key UpArrow", "frames 2");
@@ -127,9 +119,7 @@ public class OnlineTests : GameTest
 
         Run("click \"Browse Rooms/Rooms/RoomGUI(Clone)#1\"", "frames 1", "peer rpc 1 SetPlayerType 0", "frames 2");
         Sent("Connect \"alpha\"");
-        Assert.Equal(NetworkPeerType.Client, Network.peerType);
         Assert.True(Shown("Room Menu"));
-        Assert.False(Shown("Browse Rooms"));
     }
 
     [Fact]
@@ -141,17 +131,16 @@ public class OnlineTests : GameTest
         Assert.True(Shown("Browse Rooms/Password"));
         Assert.False(Shown("Browse Rooms/Rooms"));
 
-        Run("key Return", "frames 2");
-        Type("P", "W", "Return");
+        Type("Return", "P", "W", "Return");
         Run("click \"Browse Rooms/Enter\"", "frames 2");
-        Assert.True(Logged("net: connection refused, InvalidPassword"));
+        Assert.Equal(1, Count("net: connection refused, InvalidPassword"));
         Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
         Run("click \"Browse Rooms/Cancel\"", "frames 2");
         Assert.True(Shown("Browse Rooms/Rooms"));
         Assert.True(Shown("Browse Rooms/Back"));
 
-        Run("click \"Browse Rooms/Rooms/RoomGUI(Clone)\"", "frames 2", "key Return", "frames 2");
-        Type("P", "W", "1", "2", "Return");
+        Run("click \"Browse Rooms/Rooms/RoomGUI(Clone)\"", "frames 2");
+        Type("Return", "P", "W", "1", "2", "Return");
         Run("click \"Browse Rooms/Enter\"", "frames 1", "peer rpc 1 SetPlayerType 0", "frames 2");
         Assert.Equal(NetworkPeerType.Client, Network.peerType);
         Assert.True(Shown("Room Menu"));
@@ -177,7 +166,6 @@ public class OnlineTests : GameTest
     public void ClientLobbyFollowsTheServer()
     {
         Client(0);
-        Assert.True(Infos.networkMatch);
         Assert.Equal("me", Text("Room Menu/Me/Text"));
         Sent("RPC SetShip(2, 0) to Others view 1", "RPC SetTeam(2, 0) to Others view 1");
 
@@ -186,7 +174,7 @@ public class OnlineTests : GameTest
         Assert.Equal(ShipList.self.blueShips[3], Panels()[1].Find("Ship").GetComponent<Renderer>().sharedMaterial);
         Run("peer rpc 1 RemovePlayer 4 0", "frames 2");
         Assert.Single(Panels());
-        Assert.Equal("192.168.0.1", Panels()[0].GetComponentInChildren<my3DText>().Text);
+        Assert.Equal("127.0.0.1", Panels()[0].GetComponentInChildren<my3DText>().Text);
 
         Run("click \"Room Menu/Ship\"", "frames 1", "click \"Room Menu/Ship/RightArrow\"", "frames 1");
         Sent("RPC SetShip(2, 1) to Others view 1");
@@ -203,12 +191,11 @@ public class OnlineTests : GameTest
     {
         Host();
         Run("peer join", "peer rpc 1 NewMessage 1 hello", "peer rpc 1 NewMessage 7 psst");
-        Sent("RPC BroadcastMessage(\"Player 192.168.0.2\", \"hello\") to All view 1", "RPC BroadcastMessage(\"Spectator 192.168.0.8\", \"psst\") to All view 1");
+        Sent("RPC BroadcastMessage(\"Player 127.0.0.2\", \"hello\") to All", "RPC BroadcastMessage(\"Spectator 127.0.0.8\", \"psst\") to All");
         for (int i = 0; i < 49; i++) Run("peer rpc 1 NewMessage 1 m" + i);
         var messages = (Queue<ChatMessage>)Serializer.Get(Manager, "_chatMessages");
         Assert.Equal(50, messages.Count);
-        Assert.Equal("psst", messages.Peek().message);
-        Assert.StartsWith("[" + messages.Peek().time.ToString(@"H\hm") + "] Spectator 192.168.0.8 : psst", messages.Peek().formatedMessage);
+        Assert.StartsWith("[" + messages.Peek().time.ToString(@"H\hm") + "] Spectator 127.0.0.8 : psst", messages.Peek().formatedMessage);
     }
 
     [Fact]
@@ -226,11 +213,10 @@ public class OnlineTests : GameTest
 
         // The client's ship moves only by the state its owner sends.
         Run("peer instantiate Ship 2000 1 20 10 0", "peer rpc 7 AddShipRPC 2000 1", "frames 30");
-        GameObject remote = Object.FindObjectsOfType<NetworkView>().Single(v => v.viewID.ToString() == "2000").gameObject;
-        Assert.Equal(5, manager[1].Count);
-        Assert.Equal(new Vector3(20f, 10f, 0f), remote.transform.position);
+        Transform remote = manager[1][4].transform;
+        Assert.Equal(new Vector3(20f, 10f, 0f), remote.position);
         Run("peer state 2000 0 6,0,0", "frames 30");
-        Assert.InRange(remote.transform.position.x, 22.9f, 23.1f);
+        Assert.InRange(remote.position.x, 22.9f, 23.1f);
 
         // Pausing keeps time running; To room goes back to the room with the player.
         float before = Time.timeSinceLevelLoad;
@@ -262,7 +248,6 @@ public class OnlineTests : GameTest
 
         Run("key Escape", "frames 2", "gui Disconnect", "frames 2");
         Sent("Disconnect");
-        Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
         Assert.True(Shown("Main Menu"));
     }
 

@@ -20,7 +20,7 @@ namespace UnityEngine
     {
         internal int index;
         public NetworkPlayer(int index) { this.index = index; }
-        public string ipAddress { get { return "192.168.0." + (index + 1); } }
+        public string ipAddress { get { return "127.0.0." + (index + 1); } }
         public int port { get { return 4242 + index; } }
         public string guid { get { return index.ToString(); } }
         public override string ToString() { return index.ToString(); }
