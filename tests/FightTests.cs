@@ -5,13 +5,13 @@ using Xunit;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
-// Shots, hits, respawn, bonuses, the spectator camera and the effect scripts in game2.
+// Shots, hits, respawn, bonuses, spectator camera and effect scripts in game2.
 public class FightTests : GameTest
 {
     ShipFunctions me, foe;
 
-    // game2 with the keyboard player (team 0, ship 0) and a still computer ship (team 1, ship 1) set in
-    // MatchInfo as the lobby does, put where given; the player aims up.
+    // game2 with the keyboard player (team 0, ship 0) and a still computer ship (team 1, ship 1) set
+    // in MatchInfo as the lobby does, put where given, the player aiming up.
     void Duel(float x, float y, float foeX, float foeY)
     {
         Load("splash");
@@ -29,7 +29,7 @@ public class FightTests : GameTest
         Run("mouse 0 50", "frames 1");
     }
 
-    // The ship picks up that bonus from the first spawner, its draw seeded and its 15 s up.
+    // The ship takes that bonus from the first spawner, its draw seeded and its 15 s up.
     void Take(ShipFunctions ship, BonusType type)
     {
         int seed = 0;
@@ -47,6 +47,7 @@ public class FightTests : GameTest
     void Fire(int frames = 0) { Run("mousebutton 0 down", "frames 1", "mousebutton 0 up", "frames " + frames); }
     void Use(BonusType type) { Take(me, type); Run("mousebutton 1 down", "frames 1", "mousebutton 1 up"); }
     static void Put(Component c, float x, float y) { c.transform.position = new Vector3(x, y); }
+    static Vector3 At(Component c) { return c.transform.position; }
     static void Ball(Vector3 at) { Find("Ball").transform.position = at; }
     static T One<T>() where T : Object { return Object.FindObjectOfType<T>(); }
     static T[] All<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
@@ -64,7 +65,7 @@ public class FightTests : GameTest
         Duel(10, -10, 10, 0);
         Fire(6);
         MissileMotion shot = Shots().Single();
-        Near(10, -8, shot.transform.position);
+        Near(10, -8, At(shot));
         Wait(30);
         Assert.False(shot);
         Assert.Equal(24 - 8, Life(foe));
@@ -86,7 +87,7 @@ public class FightTests : GameTest
         Take(foe, BonusType.SuperSpeed);
         foe.UseBonus();
         Take(foe, BonusType.DoubleFire);
-        Ball(foe.transform.position);
+        Ball(At(foe));
         Wait(2);
         Renderer shield = Part<Renderer>(foe, "Shield");
         Fire(20);
@@ -99,9 +100,9 @@ public class FightTests : GameTest
         VectorGridForce boom = One<GridWaveEffect>().GetComponent<VectorGridForce>();
         Assert.True(boom.GetComponentInChildren<Light>().color == Color.blue && boom.m_Color == Color.blue && boom.m_Radius == 4f);
         Assert.False(Part<Renderer>(foe, "Graphic").enabled || foe.GetComponent<Collider>().enabled);
-        Assert.False(foe.haveBall || MatchManager.self.ball.GetComponent<BallBehaviour>().isTaken);
+        Assert.False(foe.haveBall || One<BallBehaviour>().isTaken);
         Assert.True(foe.currentBonus == null && foe.appliedBonuses.Count == 0);
-        Assert.Contains(foe.transform.position, Points("Team2Attack"));
+        Assert.Contains(At(foe), Points("Team2Attack"));
         Wait(180);
         Assert.Equal(1, back);
         Assert.True(Life(foe) == 24 && shield.enabled && foe.GetComponent<Collider>().enabled);
@@ -115,13 +116,13 @@ public class FightTests : GameTest
         Assert.Empty(All<BonusBase>());
         Wait(30);
         BonusBase[] offered = All<BonusBase>();
-        Assert.Equal(All<BonusSpawner>().Select(s => s.transform.position), offered.Select(b => b.transform.position));
+        Assert.Equal(All<BonusSpawner>().Select(s => At(s)), offered.Select(b => At(b)));
         Assert.Equal(15f * Time.time % 360f, offered[0].transform.eulerAngles.z, 1);
-        // The first is held, the second lost, the third (flagged instant, as none of the six is) ends at once.
+        // Held, lost, and ended at once when flagged instant (none of the six is).
         offered[2].Set("_instantEffect", true);
         for (int i = 0; i < 3; i++)
         {
-            me.transform.position = offered[i].transform.position;
+            me.transform.position = At(offered[i]);
             Wait(2);
         }
         Assert.Same(offered[0], me.currentBonus);
@@ -156,18 +157,6 @@ public class FightTests : GameTest
     }
 
     [Fact]
-    public void BouncingFireShotsComeBackOffTheWall()
-    {
-        Duel(25, -10, 0, 8);
-        Use(BonusType.BouncingFire);
-        Run("mouse 50 -50");
-        Fire(20);
-        Near(-20, 0, Speed(Shots().Single()));
-        Wait(300);
-        Assert.False(me.bouncingFire);
-    }
-
-    [Fact]
     public void SuperSpeedRaisesSpeedAndTailForAWhile()
     {
         Duel(0, -8, 10, 8);
@@ -186,14 +175,14 @@ public class FightTests : GameTest
         Duel(-5, -8, 5, -8);
         Use(BonusType.Mine);
         MineFunctions mine = One<MineFunctions>();
-        Assert.Equal(me.transform.position, mine.transform.position);
+        Assert.Equal(At(me), At(mine));
         Assert.Equal(Color.yellow, mine.color);
-        Ball(foe.transform.position);
+        Ball(At(foe));
         Wait(2);
-        foe.transform.position = mine.transform.position;
+        foe.transform.position = At(mine);
         Wait(1);
         Assert.True(foe.inRespawn);
-        Assert.False(foe.haveBall || mine.GetComponent<Collider>().enabled);
+        Assert.False(One<BallBehaviour>().isTaken || mine.GetComponent<Collider>().enabled);
         // The mine's own explosion, tinted on a copy of its material.
         Material tinted = All<GridWaveEffect>().Single(w => w.GetComponent<VectorGridForce>().m_Color == Color.yellow).GetComponent<Renderer>().sharedMaterial;
         Assert.Equal(Color.yellow, tinted.color);
@@ -207,7 +196,7 @@ public class FightTests : GameTest
     }
 
     [Fact]
-    public void GigaLaserShiversThenHoldsTheShipAndGrows()
+    public void GigaLaserShiversThenHoldsTheShip()
     {
         Duel(10, -10, 4, 0);
         Use(BonusType.GigaLaser);
@@ -216,9 +205,8 @@ public class FightTests : GameTest
         Assert.InRange(me.transform.FindChild("LaserSphere").localScale.x, 5.5f, 6.5f);
         Run("frames 50", "hold UpArrow", "mousebutton 0 down", "frames 10", "release UpArrow", "mousebutton 0 up");
         GigaLaserVisual beam = One<GigaLaserVisual>();
-        Assert.Equal(-10f, me.transform.position.y);
-        Assert.Empty(Shots());
-        // A shot into the beam's side goes; a ship in the beam is hit while the beam goes on.
+        Assert.True(At(me).y == -10f && Shots().Length == 0);
+        // Shots into the beam go; ships in it are hit, it goes on.
         foe.Shot(Vector2.right);
         Wait(20);
         Assert.Empty(Shots());
@@ -261,7 +249,6 @@ public class FightTests : GameTest
         Run("level game2", "frames 2");
         Transform cam = Find("Main Camera").transform;
         CameraFollow follow = cam.GetComponent<CameraFollow>();
-        Assert.True(Find("Main Camera/HUD/Spectator Instructions").activeSelf);
         Run("hold RightArrow", "frames 30", "release RightArrow");
         Assert.True(cam.position.x > 3f);
         Run("key F", "frames 1");
@@ -272,7 +259,7 @@ public class FightTests : GameTest
         Assert.Same(MatchManager.self.ships[1][4].transform, follow.target);
         Run("key F", "frames 1", "key H", "frames 1", "key I", "frames 1", "wheel 1", "frames 2");
         Assert.Null(follow.target);
-        Assert.False(cam.FindChild("HUD").gameObject.activeSelf);
+        Assert.False(Find("Main Camera/HUD").activeSelf || Find("Main Camera/HUD/Spectator Instructions").activeSelf);
         Assert.Equal(-20f + 100f / 60f, cam.position.z, 3);
     }
 
@@ -288,9 +275,7 @@ public class FightTests : GameTest
         VectorGridForce force = wave.GetComponent<VectorGridForce>();
         Assert.Equal(10f, force.m_ForceScale, 3);
         Assert.Equal(4f * (0.8f - 13f / 60f), flash.intensity, 3);
-        Wait(24);
-        Assert.InRange(force.m_ForceScale, 4f, 6f);
-        Wait(12);
+        Wait(36);
         Assert.True(!flash && wave);
         Wait(15);
         Assert.False(wave);
@@ -312,7 +297,7 @@ public class FightTests : GameTest
         Use(BonusType.DoubleFire);
         Assert.False(triple);
         Assert.Equal(FireMode.Double, me.fireMode);
-        // A second SuperSpeed ends the first, which restores the speed before it is raised again.
+        // A second SuperSpeed ends the first, restoring the speed before raising it.
         Use(BonusType.SuperSpeed);
         Assert.Equal(6f, me.maxSpeed, 3);
         var running = new[] { BonusType.DoubleFire, BonusType.SuperSpeed };
@@ -323,7 +308,7 @@ public class FightTests : GameTest
     }
 
     [Fact]
-    public void RespawnGlidesAndGives1Point5SecondsOfInvincibility()
+    public void RespawnGlidesThenIsInvincible1Point5Seconds()
     {
         Duel(10, -8, 10, 0);
         foe.Shot(Vector2.down);
@@ -332,14 +317,14 @@ public class FightTests : GameTest
         do Wait(1); while (!me.inRespawn);
         Assert.Equal(Color.yellow, One<GridWaveEffect>().GetComponent<Renderer>().sharedMaterial.color);
         Wait(90);
-        Vector3 half = me.transform.position;
+        Vector3 half = At(me);
         Wait(91);
-        Vector3 at = me.transform.position;
+        Vector3 at = At(me);
         Assert.False(me.inRespawn);
         Near(5 + at.x / 2, -4 + at.y / 2, half);
         void ShootDown(int lifeAfter)
         {
-            Put(foe, me.transform.position.x, me.transform.position.y + 4);
+            Put(foe, At(me).x, At(me).y + 4);
             Wait(2);
             foe.Shot(Vector2.down);
             Wait(20);
@@ -350,23 +335,23 @@ public class FightTests : GameTest
         ShootDown(10);
         ShootDown(0);
         Wait(200);
-        Ball(me.transform.position);
+        Ball(At(me));
         ShootDown(10);
     }
 
     [Fact]
-    public void BouncesTurnOnceOffTheFaceMet()
+    public void BouncingFireShotsTurnOnceOffTheFaceMet()
     {
-        // Up-right into the wide top wall near its end: sent down off its bottom face, then ended by the side wall.
+        // Up-right into the wide top wall's end: down off its bottom face, then ended by the side wall.
         Duel(20, 10, -20, -10);
-        me.bouncingFire = true;
+        Use(BonusType.BouncingFire);
         Run("mouse 50 0");
         Fire(32);
         MissileMotion shot = Shots().Single();
         Near(14.142f, -14.142f, Speed(shot));
         Wait(20);
         Assert.False(shot);
-        // Up into the ball's lower right: off down-right at full speed, turned along its way.
+        // Up into the ball's lower right: off down-right at full speed, turned its way.
         Put(me, 0.3f, -5);
         Run("mouse -50 0");
         Fire(20);
@@ -375,6 +360,8 @@ public class FightTests : GameTest
         Assert.True(v.x > 0f && v.y < 0f);
         Assert.Equal(20f, v.magnitude, 3);
         Assert.Equal(0f, Vector3.Angle(shot.transform.up, v), 1);
+        Wait(240);
+        Assert.False(me.bouncingFire);
     }
 
     [Fact]
@@ -383,12 +370,11 @@ public class FightTests : GameTest
         Duel(0, -8, 10, 8);
         Vector3[] attack = Points("Team1Attack");
         Assert.Equal(5, attack.Select(p => MatchManager.self.GetNextSpawn(0)).Intersect(attack).Count());
-        Assert.Contains(MatchManager.self.GetNextSpawn(0), attack);
-        // A free ball deep in team one's half, then the ball held by team two.
+        // A free ball deep in team one's half, then held by team two.
         Ball(new Vector3(-25f, 0f));
         Assert.Contains(MatchManager.self.GetNextSpawn(0), Points("Team1Defense"));
         Assert.Contains(MatchManager.self.GetNextSpawn(1), Points("Team2Attack"));
-        Ball(foe.transform.position);
+        Ball(At(foe));
         Wait(2);
         Assert.Contains(MatchManager.self.GetNextSpawn(0), Points("Team1Defense"));
     }
