@@ -157,7 +157,7 @@ public class MenuTests : GameTest
         Run("key Escape", "frames 1");
         Assert.True(Shown("Main Menu"));
         Assert.False(Shown("Options"));
-        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, MenuScene.ConfigFileName)));
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "graphics.cfg")));
         Assert.Equal(0, QualitySettings.vSyncCount);
         Assert.Equal(8, QualitySettings.antiAliasing);
         Assert.Equal(new[] { 1280, 800 }, new[] { Screen.width, Screen.height });

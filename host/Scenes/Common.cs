@@ -37,4 +37,19 @@ public static class Common
         Assets.Obj("ShipList").AddComponent<ShipList>().Set("_ships", ships).Set("_shipMaterial", Assets.Material("Ship"));
         Assets.Obj("GamePadManager", null, null, typeof(GamePadManager));
     }
+
+    /// <summary>The graphics presets low, medium, high and ultra, and slot 4, the player's own, read from the settings file.</summary>
+    public static GameSaveInterface SaveInterface(GameObject go)
+    {
+        var presets = new[]
+        {
+            new GameSaveInterface.GameSave("low", GraphicManager.VSync.None, GraphicManager.GridResolution.Low, GraphicManager.Antialiasing.None),
+            new GameSaveInterface.GameSave("medium", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Medium, GraphicManager.Antialiasing.AA2X),
+            new GameSaveInterface.GameSave("high", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
+            new GameSaveInterface.GameSave("ultra", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Ultra, GraphicManager.Antialiasing.AA8X),
+            // Until the file holds the player's own settings: the high preset's values.
+            new GameSaveInterface.GameSave("custom", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
+        };
+        return go.AddComponent<GameSaveInterface>().Set("_configFileName", "graphics.cfg").Set("_graphicConfig", presets);
+    }
 }

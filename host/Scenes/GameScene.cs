@@ -167,16 +167,7 @@ public static class GameScene
             .Set("deltaX", 4f).Set("deltaY", 2.5f).Set("_gridLeftMax", -10f).Set("_gridRightMax", 9.6f)
             .Set("_distanceCamera", distance).Set("_target", null).Set("_grid", grid).Set("_gridScroll", true);
 
-        // The same presets as the options menu's; slot 4 (the player's own) is read from the settings file.
-        var presets = new[]
-        {
-            new GameSaveInterface.GameSave("low", GraphicManager.VSync.None, GraphicManager.GridResolution.Low, GraphicManager.Antialiasing.None),
-            new GameSaveInterface.GameSave("medium", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Medium, GraphicManager.Antialiasing.AA2X),
-            new GameSaveInterface.GameSave("high", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
-            new GameSaveInterface.GameSave("ultra", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Ultra, GraphicManager.Antialiasing.AA8X),
-            new GameSaveInterface.GameSave("custom", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
-        };
-        go.AddComponent<GameSaveInterface>().Set("_configFileName", MenuScene.ConfigFileName).Set("_graphicConfig", presets);
+        Common.SaveInterface(go);
         go.AddComponent<GraphicManager>().Set("_vectorGrid", grid).Set("_camera", follow).Set("configName", "default")
             .Set("graphicConfigs", GraphicConfigs(distance));
 

@@ -142,23 +142,13 @@ public static class MenuScene
         }
         controls.Add(Button("Back", t, new Vector3(-3f, -5.5f, 0f), "back", "Back"));
 
-        var presets = new[]
-        {
-            new GameSaveInterface.GameSave("low", GraphicManager.VSync.None, GraphicManager.GridResolution.Low, GraphicManager.Antialiasing.None),
-            new GameSaveInterface.GameSave("medium", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Medium, GraphicManager.Antialiasing.AA2X),
-            new GameSaveInterface.GameSave("high", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
-            new GameSaveInterface.GameSave("ultra", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.Ultra, GraphicManager.Antialiasing.AA8X),
-            // The player's own settings until the file holds others: the high preset's values.
-            new GameSaveInterface.GameSave("custom", GraphicManager.VSync.EveryFrame, GraphicManager.GridResolution.High, GraphicManager.Antialiasing.AA4X),
-        };
-        options.AddComponent<GameSaveInterface>().Set("_configFileName", ConfigFileName).Set("_graphicConfig", presets);
+        Common.SaveInterface(options);
         options.AddComponent<Options>().Set("_controls", controls).Set("_firstMenu", mainMenu)
             .Set("_graphicQuality", controls[0]).Set("_antiAliasing", controls[1]).Set("_vSync", controls[2])
             .Set("_gridQuality", controls[3]).Set("_resolution", controls[4]).Set("_fullscreen", controls[5]);
     }
 
     /// <summary>The settings file under Application.persistentDataPath (game2's GraphicManager reads the same).</summary>
-    public const string ConfigFileName = "graphics.cfg";
 
     static void BuildInputs()
     {
