@@ -48,12 +48,12 @@ internal static class GridSearch
         if (w > MaxCells || h > MaxCells) return path;
 
         var blocked = new bool[w * h];
-        // A wall is every enabled non-trigger collider on an active object, with no rigidbody, not tagged Ship or Ball, whose bounds
+        // A wall is every enabled non-trigger collider on an active object, with no rigidbody (ships and the ball have one), whose bounds
         // span the start's depth; it blocks every cell whose square overlaps its bounds in the plane (thin walls still block).
         float depth = xz ? start.y : start.z;
         foreach (Collider c in Object.FindObjectsOfType<Collider>())
         {
-            if (!c.enabled || c.isTrigger || c.attachedRigidbody != null || c.CompareTag("Ship") || c.CompareTag("Ball")) continue;
+            if (!c.enabled || c.isTrigger || c.attachedRigidbody != null) continue;
             Bounds b = c.bounds;
             if ((xz ? b.min.y : b.min.z) > depth || (xz ? b.max.y : b.max.z) < depth) continue;
             int i0 = Mathf.Max(0, Cell(b.min.x) - x0), i1 = Mathf.Min(w - 1, Mathf.CeilToInt(b.max.x) - 1 - x0);
