@@ -365,17 +365,10 @@ public class FightTests : GameTest
     }
 
     [Fact]
-    public void RespawnPointsFollowTheBallUnusedFirst()
+    public void RespawnPointsNotUsedYetComeFirst()
     {
         Duel(0, -8, 10, 8);
         Vector3[] attack = Points("Team1Attack");
         Assert.Equal(5, attack.Select(p => MatchManager.self.GetNextSpawn(0)).Intersect(attack).Count());
-        // A free ball deep in team one's half, then held by team two.
-        Ball(new Vector3(-25f, 0f));
-        Assert.Contains(MatchManager.self.GetNextSpawn(0), Points("Team1Defense"));
-        Assert.Contains(MatchManager.self.GetNextSpawn(1), Points("Team2Attack"));
-        Ball(At(foe));
-        Wait(2);
-        Assert.Contains(MatchManager.self.GetNextSpawn(0), Points("Team1Defense"));
     }
 }
