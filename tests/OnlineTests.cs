@@ -292,7 +292,7 @@ public class OnlineTests : GameTest
         ball.transform.position = Find("Arena/GoalTeam1").transform.position;
         Run("frames 4");
         Assert.Equal("01", Text("Main Camera/HUD/ScoreTeam2"));
-        Assert.True(Runtime.Logs.Any(l => l.StartsWith("net> state view 7 ") && l.EndsWith(" 0 1")));
+        Assert.Contains(Runtime.Logs, l => l.StartsWith("net> state view 7 ") && l.EndsWith(" 0 1"));
 
         // The computer ships go for the ball; the one that takes it is told to the others.
         for (int i = 0; i < 600 && !ball.isTaken; i++) Run("frames 1");
