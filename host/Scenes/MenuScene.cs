@@ -17,7 +17,7 @@ public static class MenuScene
     public static void Build()
     {
         Common.Persistent();
-        GameObject camera = Assets.Obj("Main Camera", null, new Vector3(0f, 0f, -20f), typeof(Camera), typeof(AudioListener));
+        GameObject camera = Assets.Obj("Main Camera", null, new Vector3(0f, 0f, -20f), typeof(Camera));
         camera.tag = "MainCamera";
         // OnlineManager's view is made first, so it gets the first scene view id.
         Assets.Obj("OnlineManager", null, null, typeof(NetworkView), typeof(OnlineManager));

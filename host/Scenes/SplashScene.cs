@@ -10,7 +10,7 @@ public static class SplashScene
     {
         // SplashScreen reads GamePadManager.self; ShipList and MatchInfo come along as in every starting level.
         Common.Persistent();
-        GameObject camera = Assets.Obj("Main Camera", null, new Vector3(0f, 0f, -10f), typeof(Camera), typeof(AudioListener));
+        GameObject camera = Assets.Obj("Main Camera", null, new Vector3(0f, 0f, -10f), typeof(Camera));
         camera.tag = "MainCamera";
 
         // Each image is a full-screen GUITexture, hidden until its turn; the overlay above it fades.

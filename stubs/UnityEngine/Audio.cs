@@ -8,9 +8,6 @@ namespace UnityEngine
     {
         float _length;
         public float length { get { return _length; } }
-        public int frequency { get { return 44100; } }
-        public int samples { get { return (int)(_length * frequency); } }
-        public int channels { get { return 1; } }
 
         /// <summary>A silent placeholder clip of the given length in seconds, for scene builders.</summary>
         public static AudioClip Create(string name, float length) { return new AudioClip { name = name, _length = length }; }
@@ -25,7 +22,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
 
         bool _playing, _started;
@@ -42,20 +38,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Seconds into the clip.</summary>
-        public float time
-        {
-            get
-            {
-                if (!_playing) return 0f;
-                float t = Mathf.Max(0f, Time.time - _startTime);
-                return loop && Length > 0f ? t % Length : Mathf.Min(t, Length);
-            }
-            set { _startTime = Time.time - value; }
-        }
-
         public void Play() { PlayDelayed(0f); }
-        public void Play(ulong delay) { PlayDelayed(delay / 44100f); }
         public void PlayDelayed(float delay)
         {
             if (clip == null) return;
@@ -78,7 +61,6 @@ namespace UnityEngine
             _playing = false;
             _oneShotEnd = float.MinValue;
         }
-        public void Pause() { Stop(); }
 
         void CheckStart()
         {
@@ -111,6 +93,4 @@ namespace UnityEngine
             live.UnionWith(now);
         }
     }
-
-    public class AudioListener : Behaviour { }
 }

@@ -10,11 +10,8 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get { return frameLength; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime = 0.02f;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float timeSinceLevelLoad { get; internal set; }
         public static int frameCount { get; private set; }
 
@@ -50,11 +47,6 @@ namespace UnityEngine
         }
         public static int loadedLevel { get { return Runtime.loadedLevel; } }
         public static string loadedLevelName { get { return Runtime.loadedLevelName; } }
-        public static int levelCount { get { return Runtime.levelCount; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool runInBackground = true;
-        public static int targetFrameRate = -1;
         public static void LoadLevel(int index) { Runtime.RequestLevel(index); }
         public static void LoadLevel(string name) { Runtime.RequestLevel(name); }
         public static void Quit() { Runtime.quitRequested = true; }
@@ -63,14 +55,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Runtime.Print(message == null ? "Null" : message.ToString()); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log(message); }
-        public static void LogException(Exception e) { Runtime.PrintException(e); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Cursor
@@ -79,10 +64,6 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
     [AttributeUsage(AttributeTargets.Method)] public sealed class RPC : Attribute { }
@@ -92,6 +73,5 @@ namespace UnityEngine
         public Type[] types;
         public RequireComponent(Type type) { types = new[] { type }; }
         public RequireComponent(Type type, Type type2) { types = new[] { type, type2 }; }
-        public RequireComponent(Type type, Type type2, Type type3) { types = new[] { type, type2, type3 }; }
     }
 }

@@ -3,16 +3,13 @@ using System;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum ScaleMode { StretchToFill }
 
     public class GUIStyleState
     {
         public Color textColor = Color.white;
-        public Texture2D background;
     }
 
     public class GUIStyle
@@ -20,13 +17,8 @@ namespace UnityEngine
         public string name = "";
         public TextAnchor alignment;
         public int fontSize;
-        public FontStyle fontStyle;
         public bool wordWrap;
-        public bool richText = true;
         public GUIStyleState normal = new GUIStyleState();
-        public GUIStyleState hover = new GUIStyleState();
-        public GUIStyleState active = new GUIStyleState();
-        public GUIStyleState focused = new GUIStyleState();
 
         public GUIStyle() { }
 
@@ -57,26 +49,14 @@ namespace UnityEngine
         public GUIStyle window = new GUIStyle("window", TextAnchor.UpperCenter, false);
         public GUIStyle textField = new GUIStyle("textfield", TextAnchor.UpperLeft, false);
         public GUIStyle textArea = new GUIStyle("textarea", TextAnchor.UpperLeft, true);
-        public GUIStyle toggle = new GUIStyle("toggle", TextAnchor.UpperLeft, false);
         public GUIStyle horizontalSlider = new GUIStyle("horizontalslider", TextAnchor.UpperLeft, false);
-        public GUIStyle horizontalSliderThumb = new GUIStyle("horizontalsliderthumb", TextAnchor.UpperLeft, false);
-        public GUIStyle verticalSlider = new GUIStyle("verticalslider", TextAnchor.UpperLeft, false);
-        public GUIStyle verticalSliderThumb = new GUIStyle("verticalsliderthumb", TextAnchor.UpperLeft, false);
-        public GUIStyle horizontalScrollbar = new GUIStyle("horizontalscrollbar", TextAnchor.UpperLeft, false);
-        public GUIStyle verticalScrollbar = new GUIStyle("verticalscrollbar", TextAnchor.UpperLeft, false);
-        public GUIStyle scrollView = new GUIStyle("scrollview", TextAnchor.UpperLeft, false);
     }
 
     public class GUIContent
     {
         public string text = "";
-        public Texture image;
-        public string tooltip = "";
 
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
     }
 }

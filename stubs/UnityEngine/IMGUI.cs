@@ -7,10 +7,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Ignore = 11, Used = 12 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
 
     [Flags]
-    public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8 }
+    public enum EventModifiers { None = 0, Shift = 1 }
 
     public class Event
     {
@@ -210,12 +210,12 @@ namespace UnityEngine
         public static Color contentColor = Color.white;
         public static Matrix4x4 matrix = Matrix4x4.identity;
         public static int depth;
-        public static GUISkin skin { get { return _skin ?? defaultSkin; } set { _skin = value; } }
+        public static GUISkin skin { get { return _skin ?? defaultSkin; } }
 
         // ---- for the start program ----
         /// <summary>What the last Repaint drew, numbered from 1.</summary>
         public static IReadOnlyList<GUIRecord.Control> lastFrame { get { return GUIRecord.lastFrame; } }
-        /// <summary>The button (or toggle) with that label, or "#N", is clicked with that mouse button in the next OnGUI.</summary>
+        /// <summary>The button with that label, or "#N", is clicked with that mouse button in the next OnGUI.</summary>
         public static void QueueClick(string labelOrIndex, int button) { GUIRecord.QueueClick(labelOrIndex, button); }
         /// <summary>The text field, password field, text area or slider with that control name, or "#N", holds VALUE in the next OnGUI.</summary>
         public static void QueueSet(string nameOrIndex, string value) { GUIRecord.QueueSet(nameOrIndex, value); }
@@ -239,12 +239,10 @@ namespace UnityEngine
         // ---- static content ----
         public static void Label(Rect position, string text) { Label(position, new GUIContent(text), skin.label); }
         public static void Label(Rect position, string text, GUIStyle style) { Label(position, new GUIContent(text), style); }
-        public static void Label(Rect position, GUIContent content) { Label(position, content, skin.label); }
         public static void Label(Rect position, GUIContent content, GUIStyle style) { GUIRecord.Draw("label", content.text, style, false); }
 
         public static void Box(Rect position, string text) { Box(position, new GUIContent(text), skin.box); }
         public static void Box(Rect position, string text, GUIStyle style) { Box(position, new GUIContent(text), style); }
-        public static void Box(Rect position, GUIContent content) { Box(position, content, skin.box); }
         public static void Box(Rect position, GUIContent content, GUIStyle style) { GUIRecord.Draw("box", content.text, style, false); }
 
         public static void DrawTexture(Rect position, Texture image) { DrawTexture(position, image, ScaleMode.StretchToFill); }
@@ -252,43 +250,15 @@ namespace UnityEngine
 
         // ---- buttons ----
         public static bool Button(Rect position, string text) { return Button(position, new GUIContent(text), skin.button); }
-        public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, new GUIContent(text), style); }
-        public static bool Button(Rect position, Texture image) { return Button(position, new GUIContent(image), skin.button); }
-        public static bool Button(Rect position, Texture image, GUIStyle style) { return Button(position, new GUIContent(image), style); }
-        public static bool Button(Rect position, GUIContent content) { return Button(position, content, skin.button); }
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
             return GUIRecord.Clicked(GUIRecord.Draw("button", content.text, style, true));
-        }
-
-        public static bool RepeatButton(Rect position, string text) { return Button(position, new GUIContent(text), skin.button); }
-        public static bool RepeatButton(Rect position, string text, GUIStyle style) { return Button(position, new GUIContent(text), style); }
-
-        public static bool Toggle(Rect position, bool value, string text) { return Toggle(position, value, text, skin.toggle); }
-        public static bool Toggle(Rect position, bool value, string text, GUIStyle style)
-        {
-            GUIRecord.Control c = GUIRecord.Draw("toggle", text, style, true);
-            if (GUIRecord.Clicked(c)) value = !value;
-            c.value = value ? "on" : "off";
-            return value;
         }
 
         // ---- sliders ----
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
         {
             return Slider(value, leftValue, rightValue, skin.horizontalSlider);
-        }
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb)
-        {
-            return Slider(value, leftValue, rightValue, slider);
-        }
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue)
-        {
-            return Slider(value, topValue, bottomValue, skin.verticalSlider);
-        }
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb)
-        {
-            return Slider(value, topValue, bottomValue, slider);
         }
 
         static float Slider(float value, float a, float b, GUIStyle style)
@@ -301,13 +271,10 @@ namespace UnityEngine
         }
 
         // ---- text ----
-        public static string TextField(Rect position, string text) { return Text("textfield", text, -1, '\0', skin.textField); }
         public static string TextField(Rect position, string text, int maxLength) { return Text("textfield", text, maxLength, '\0', skin.textField); }
-        public static string TextField(Rect position, string text, GUIStyle style) { return Text("textfield", text, -1, '\0', style); }
         public static string PasswordField(Rect position, string password, char maskChar) { return Text("password", password, -1, maskChar, skin.textField); }
         public static string PasswordField(Rect position, string password, char maskChar, int maxLength) { return Text("password", password, maxLength, maskChar, skin.textField); }
         public static string TextArea(Rect position, string text) { return Text("textarea", text, -1, '\0', skin.textArea); }
-        public static string TextArea(Rect position, string text, int maxLength) { return Text("textarea", text, maxLength, '\0', skin.textArea); }
 
         static string Text(string kind, string text, int maxLength, char mask, GUIStyle style)
         {
@@ -320,10 +287,7 @@ namespace UnityEngine
         }
 
         // ---- windows, groups, scroll views ----
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text); }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, text); }
         public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text, true); }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func, text, true); }
 
         static Rect DoWindow(int id, Rect clientRect, WindowFunction func, string text, bool modal = false)
         {
@@ -342,8 +306,6 @@ namespace UnityEngine
         }
 
         public static void FocusWindow(int windowID) { }
-        public static void DragWindow() { }
-        public static void DragWindow(Rect position) { }
 
         public static void BeginGroup(Rect position) { }
         public static void BeginGroup(Rect position, string text) { }
@@ -365,12 +327,6 @@ namespace UnityEngine
         {
             Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
             GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.Translate(-p) * GUI.matrix;
-        }
-
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-        {
-            Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
-            GUI.matrix = Matrix4x4.TRS(p, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.Translate(-p) * GUI.matrix;
         }
     }
 }

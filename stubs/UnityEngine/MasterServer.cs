@@ -7,13 +7,12 @@ namespace UnityEngine
 {
     public enum MasterServerEvent
     {
-        RegistrationFailedGameName = 0, RegistrationFailedGameType = 1, RegistrationFailedNoServer = 2,
+        RegistrationFailedGameName = 0, RegistrationFailedNoServer = 2,
         RegistrationSucceeded = 3, HostListReceived = 4
     }
 
     public sealed class HostData
     {
-        public bool useNat;
         public string gameType = "";
         public string gameName = "";
         public int connectedPlayers;
@@ -50,7 +49,6 @@ namespace UnityEngine
             remoteCount = 0;
         }
 
-        public static void RegisterHost(string gameTypeName, string gameName) { RegisterHost(gameTypeName, gameName, ""); }
         public static void RegisterHost(string gameTypeName, string gameName, string comment)
         {
             Runtime.Print("net> MasterServer.RegisterHost " + gameTypeName + " " + Network.Format(gameName) + " " + Network.Format(comment));

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum NetworkPeerType { Disconnected, Server, Client, Connecting }
+    public enum NetworkPeerType { Disconnected, Server, Client }
     public enum NetworkDisconnection { LostConnection = 20, Disconnected = 19 }
     public enum NetworkConnectionError
     {
@@ -21,8 +21,6 @@ namespace UnityEngine
         internal int index;
         public NetworkPlayer(int index) { this.index = index; }
         public string ipAddress { get { return "127.0.0." + (index + 1); } }
-        public int port { get { return 4242 + index; } }
-        public string guid { get { return index.ToString(); } }
         public override string ToString() { return index.ToString(); }
         public override bool Equals(object o) { return o is NetworkPlayer p && p.index == index; }
         public override int GetHashCode() { return index; }

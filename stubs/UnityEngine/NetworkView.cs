@@ -8,21 +8,18 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum RPCMode { Server = 0, Others = 1, All = 2, OthersBuffered = 5, AllBuffered = 6 }
-    public enum NetworkStateSynchronization { Off = 0, ReliableDeltaCompressed = 1, Unreliable = 2 }
+    public enum NetworkStateSynchronization { Off = 0, ReliableDeltaCompressed = 1 }
 
     [Serializable]
     public struct NetworkViewID
     {
         internal int id;
         internal NetworkPlayer _owner;
-        public static NetworkViewID unassigned { get { return default(NetworkViewID); } }
         public NetworkPlayer owner { get { return _owner; } }
         public bool isMine { get { return Network.peerType == NetworkPeerType.Disconnected || _owner == Network.player; } }
         public override string ToString() { return id.ToString(); }
         public override bool Equals(object o) { return o is NetworkViewID v && v.id == id; }
         public override int GetHashCode() { return id; }
-        public static bool operator ==(NetworkViewID a, NetworkViewID b) { return a.id == b.id; }
-        public static bool operator !=(NetworkViewID a, NetworkViewID b) { return a.id != b.id; }
     }
 
     public sealed class NetworkView : Behaviour
@@ -232,13 +229,10 @@ namespace UnityEngine
         internal BitStream(string[] values) { if (values != null) toRead = new Queue<string>(values); }
 
         public bool isWriting { get { return toRead == null; } }
-        public bool isReading { get { return toRead != null; } }
 
         public void Serialize(ref int value) { Value(ref value); }
         public void Serialize(ref float value) { Value(ref value); }
-        public void Serialize(ref bool value) { Value(ref value); }
         public void Serialize(ref Vector3 value) { Value(ref value); }
-        public void Serialize(ref Quaternion value) { Value(ref value); }
 
         void Value<T>(ref T value)
         {

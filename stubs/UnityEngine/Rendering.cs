@@ -33,17 +33,6 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < sharedMaterials.Length; i++)
-                    if (ReferenceEquals(sharedMaterials[i], null) || sharedMaterials[i].owner != this) sharedMaterials[i] = Instance(sharedMaterials[i]);
-                return (Material[])sharedMaterials.Clone();
-            }
-            set { sharedMaterials = (Material[])value.Clone(); }
-        }
-
         Material Instance(Material source)
         {
             Material m = ReferenceEquals(source, null) ? new Material(Shader.Find("Standard")) { name = "Default-Material" } : new Material(source);
@@ -73,9 +62,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] _positions = new Vector3[0];
-        public bool useWorldSpace = true;
-        public float startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
 
         public int positionCount
         {
@@ -85,8 +71,6 @@ namespace UnityEngine
         public void SetVertexCount(int count) { positionCount = count; }
         public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
         public Vector3 GetPosition(int index) { return _positions[index]; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
     public class Shader : Object
@@ -143,11 +127,9 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public int passCount { get { return 1; } }
         public bool SetPass(int pass) { return true; }
 
-        public bool HasProperty(string property) { return Find(property, false) != null; }
         public void SetColor(string property, Color value) { Find(property, true).color = value; }
         public Color GetColor(string property) { Prop p = Find(property, false); return p == null ? Color.clear : p.color; }
         public void SetFloat(string property, float value) { Find(property, true).value = value; }
@@ -156,8 +138,6 @@ namespace UnityEngine
         public Texture GetTexture(string property) { Prop p = Find(property, false); return p == null ? null : p.texture; }
         public void SetTextureScale(string property, Vector2 value) { Find(property, true).scale = value; }
         public Vector2 GetTextureScale(string property) { Prop p = Find(property, false); return p == null ? Vector2.one : p.scale; }
-        public void SetTextureOffset(string property, Vector2 value) { Find(property, true).offset = value; }
-        public Vector2 GetTextureOffset(string property) { Prop p = Find(property, false); return p == null ? Vector2.zero : p.offset; }
     }
 
     public class Mesh : Object
@@ -202,38 +182,22 @@ namespace UnityEngine
         public Mesh sharedMesh;
         public Mesh mesh
         {
-            get { return sharedMesh ?? (sharedMesh = new Mesh()); }
             set { sharedMesh = value; }
         }
     }
-
-    public enum LightType { Spot, Directional, Point, Area }
 
     public class Light : Behaviour
     {
         public Color color = Color.white;
         public float intensity = 1f;
-        public float range = 10f;
-        public LightType type = LightType.Point;
     }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
-        bool _playing = true;
         public bool enableEmission = true;
-        public float emissionRate = 10f;
-        public Color startColor = Color.white;
         public float startLifetime = 5f;
-        public float startSpeed = 5f;
-        public float startSize = 1f;
         public float startRotation;
-
-        public bool isPlaying { get { return _playing; } }
-        public int particleCount { get { return 0; } }
-        public void Play() { _playing = true; }
-        public void Stop() { _playing = false; }
-        public void Clear() { }
     }
 
     public class GUITexture : Behaviour
@@ -241,49 +205,27 @@ namespace UnityEngine
         public Texture texture;
         public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
         public Rect pixelInset;
-
-        /// <summary>pixelInset offset by the object's position in screen units.</summary>
-        public Rect GetScreenRect()
-        {
-            Vector3 p = transform.position;
-            return new Rect(pixelInset.x + p.x * Screen.width, pixelInset.y + p.y * Screen.height, pixelInset.width, pixelInset.height);
-        }
-        public bool HitTest(Vector3 screenPosition) { return GetScreenRect().Contains(screenPosition); }
-        public bool HitTest(Vector3 screenPosition, Camera camera) { return HitTest(screenPosition); }
     }
 
     public class GUIText : Behaviour
     {
         public string text = "";
-        public Color color = Color.white;
-        public int fontSize;
-        public Vector2 pixelOffset;
-        public Material material;
     }
 
     public static class GL
     {
-        public const int LINES = 1, TRIANGLES = 4, QUADS = 7;
+        public const int QUADS = 7;
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadOrtho() { }
-        public static void LoadPixelMatrix() { }
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Vertex3(float x, float y, float z) { }
-        public static void Vertex(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
-        public static void Color(Color c) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void Viewport(Rect pixelRect) { }
     }
 
     public static class Graphics
     {
         public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 
     public static class QualitySettings

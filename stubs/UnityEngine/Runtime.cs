@@ -392,7 +392,6 @@ namespace UnityEngine
         {
             invokes.RemoveAll(i => i.owner == owner && (name == null || i.name == name));
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string name) { return invokes.Any(i => i.owner == owner && i.name == name); }
 
         static void RunInvokes()
         {

@@ -5,16 +5,16 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, RGB565 = 7, DXT1 = 10 }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
         public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public virtual int width { get { return 0; } set { } }
-        public virtual int height { get { return 0; } set { } }
+        public virtual int width { get { return 0; } }
+        public virtual int height { get { return 0; } }
     }
 
     public class Texture2D : Texture
@@ -32,8 +32,8 @@ namespace UnityEngine
             _pixels = new Color32[_width * _height];
         }
 
-        public override int width { get { return _width; } set { } }
-        public override int height { get { return _height; } set { } }
+        public override int width { get { return _width; } }
+        public override int height { get { return _height; } }
 
         Color32 Store(Color c)
         {
@@ -60,25 +60,7 @@ namespace UnityEngine
             _pixels[y * _width + x] = Store(color);
         }
 
-        public Color[] GetPixels()
-        {
-            var result = new Color[_pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = _pixels[i];
-            return result;
-        }
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < _pixels.Length && i < colors.Length; i++) _pixels[i] = Store(colors[i]);
-        }
-        public Color32[] GetPixels32() { return (Color32[])_pixels.Clone(); }
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < _pixels.Length && i < colors.Length; i++) _pixels[i] = Store(colors[i]);
-        }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Copies from the active render texture, or else the screen; both hold a blank image of the colour the
         /// last camera render cleared them to (black before any).</summary>
@@ -182,9 +164,7 @@ namespace UnityEngine
             this.depth = depth;
         }
 
-        public override int width { get { return _width; } set { _width = value; } }
-        public override int height { get { return _height; } set { _height = value; } }
-        public bool Create() { return true; }
-        public void Release() { }
+        public override int width { get { return _width; } }
+        public override int height { get { return _height; } }
     }
 }

@@ -24,14 +24,6 @@ public class VectorGrid : MonoBehaviour
         _offset = new Vector2(Mathf.Repeat(_offset.x + delta.x, s), Mathf.Repeat(_offset.y + delta.y, s));
     }
 
-    /// <summary>The displacement of the grid point nearest to a world point (zero outside the grid).</summary>
-    public Vector3 Displacement(Vector3 worldPoint)
-    {
-        Ensure();
-        int i = Mathf.RoundToInt((worldPoint.x - Origin.x) / Spacing), j = Mathf.RoundToInt((worldPoint.y - Origin.y) / Spacing);
-        return i < 0 || j < 0 || i >= _width || j >= _height ? Vector3.zero : _displacement[j * _width + i];
-    }
-
     // Pushes the points within radius into the screen (+z), strongest at the centre.
     internal void AddForce(Vector3 worldPoint, float scale, float radius)
     {

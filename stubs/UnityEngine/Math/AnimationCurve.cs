@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public Keyframe[] keys
         {
-            get { return m_Keys.ToArray(); }
             set
             {
                 m_Keys = value == null ? new List<Keyframe>() : new List<Keyframe>(value);
@@ -31,41 +30,6 @@ namespace UnityEngine
 
         public int length { get { return m_Keys.Count; } }
         public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index > 0 && index < m_Keys.Count - 1)
-            {
-                // Smooth tangent from the neighbours; keys at either end stay flat.
-                Keyframe prev = m_Keys[index - 1], next = m_Keys[index + 1];
-                float slope = (next.value - prev.value) / (next.time - prev.time);
-                Keyframe k = m_Keys[index];
-                k.inTangent = slope;
-                k.outTangent = slope;
-                m_Keys[index] = k;
-            }
-            return index;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_Keys.Count && m_Keys[index].time < key.time) index++;
-            if (index < m_Keys.Count && m_Keys[index].time == key.time) return -1;
-            m_Keys.Insert(index, key);
-            return index;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++)
-                if (i != index && m_Keys[i].time == key.time) return index;
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
         public float Evaluate(float time)
         {
@@ -92,13 +56,6 @@ namespace UnityEngine
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
         }
     }
 }
