@@ -89,9 +89,9 @@ public class BrowseRooms : MonoBehaviour
 		if (_passwordTypingMode)
 		{
 			// First element selection
-			if (state.thumbSticks.left.y.state == ButtonState.Pressed || state.dPad.up == ButtonState.Pressed || state.dPad.down == ButtonState.Pressed || Input.GetButtonDown("VerticalGUI"))
+			if (state.thumbSticks.left.y.state == ButtonState.Pushed || state.dPad.up == ButtonState.Pushed || state.dPad.down == ButtonState.Pushed || Input.GetButtonDown("VerticalGUI"))
 			{
-				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0f)
+				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0f)
 				{
 					// Up
 					if (_password.isFocused)
@@ -118,11 +118,11 @@ public class BrowseRooms : MonoBehaviour
 			if (_back.isFocused)
 			{
 				// First element selection
-				if (state.thumbSticks.left.y.state == ButtonState.Pressed || state.dPad.up == ButtonState.Pressed || state.dPad.down == ButtonState.Pressed || Input.GetButtonDown("VerticalGUI"))
+				if (state.thumbSticks.left.y.state == ButtonState.Pushed || state.dPad.up == ButtonState.Pushed || state.dPad.down == ButtonState.Pushed || Input.GetButtonDown("VerticalGUI"))
 				{
 					// Going up from Back lands on the first cell of the last grid row: with 7
 					// rooms, (7 - 1) / 3 * 3 = 6.
-					if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0f)
+					if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0f)
 					{
 						// With no rooms, vertical input on Back does nothing.
 						if (_rooms.Count != 0)
@@ -135,12 +135,12 @@ public class BrowseRooms : MonoBehaviour
 			else
 			{
 				// Vertical changement
-				if (state.thumbSticks.left.y.state == ButtonState.Pressed || state.dPad.up == ButtonState.Pressed || state.dPad.down == ButtonState.Pressed || Input.GetButtonDown("VerticalGUI"))
+				if (state.thumbSticks.left.y.state == ButtonState.Pushed || state.dPad.up == ButtonState.Pushed || state.dPad.down == ButtonState.Pushed || Input.GetButtonDown("VerticalGUI"))
 				{
 					// Rows are 3 wide, so moving up or down is a step of 3 in the list; leaving
 					// the grid at either edge returns focus to Back.
 					int pos = _rooms.IndexOf(_rooms.Find(x => x.isFocused));
-					if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0f)
+					if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0f)
 					{
 						// Up
 						if ((pos -= 3) >= 0)
@@ -158,12 +158,12 @@ public class BrowseRooms : MonoBehaviour
 					}
 				}
 				// Horizontal changement
-				else if (state.thumbSticks.left.x.state == ButtonState.Pressed || state.dPad.left == ButtonState.Pressed || state.dPad.right == ButtonState.Pressed || Input.GetButtonDown("HorizontalGUI"))
+				else if (state.thumbSticks.left.x.state == ButtonState.Pushed || state.dPad.left == ButtonState.Pushed || state.dPad.right == ButtonState.Pushed || Input.GetButtonDown("HorizontalGUI"))
 				{
 					int pos = _rooms.IndexOf(_rooms.Find(x => x.isFocused));
 					// Left and right wrap across the whole list rather than within a row: from the
 					// last room, right goes to room 0.
-					if (state.thumbSticks.left.x.value > 0f || state.dPad.right == ButtonState.Pressed || Input.GetAxisRaw("HorizontalGUI") > 0f)
+					if (state.thumbSticks.left.x.value > 0f || state.dPad.right == ButtonState.Pushed || Input.GetAxisRaw("HorizontalGUI") > 0f)
 					{
 						// Right
 						_rooms[(pos + 1) % _rooms.Count].Focus();
@@ -176,7 +176,7 @@ public class BrowseRooms : MonoBehaviour
 				}
 			}
 			// Back
-			if (state.buttons.b == ButtonState.Pressed || Input.GetKeyDown(KeyCode.Escape))
+			if (state.buttons.b == ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape))
 				Back();
 		}
 	}

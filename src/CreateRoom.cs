@@ -40,13 +40,13 @@ public class CreateRoom : MonoBehaviour
 	{
 		// Select previous control
 		GamePadState state = GamePadManager.self.GetState(0);
-		if (state.thumbSticks.left.y.state == ButtonState.Pressed || state.dPad.up == ButtonState.Pressed || state.dPad.down == ButtonState.Pressed || Input.GetButtonDown("VerticalGUI"))
+		if (state.thumbSticks.left.y.state == ButtonState.Pushed || state.dPad.up == ButtonState.Pushed || state.dPad.down == ButtonState.Pushed || Input.GetButtonDown("VerticalGUI"))
 		{
 			int pos = GetFocused();
 			if (pos != -1)
 			{
 				// Up
-				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0f)
+				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0f)
 				{
 					pos = (pos - 1 + _controls.Count) % _controls.Count;
 					// Loops forever if every control is disabled.
@@ -67,7 +67,7 @@ public class CreateRoom : MonoBehaviour
 		}
 		// Back
 		if (!(_controls[GetFocused()].keepFocus))
-			if (state.buttons.b == ButtonState.Pressed || Input.GetKeyDown(KeyCode.Escape))
+			if (state.buttons.b == ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape))
 				Back();
 	}
 	private void OnDestroy()

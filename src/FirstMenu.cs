@@ -30,13 +30,13 @@ public class FirstMenu : MonoBehaviour
 	{
 		// Select previous control
 		GamePadState state = GamePadManager.self.GetState(0);
-		if (state.thumbSticks.left.y.state == ButtonState.Pressed || state.dPad.up == ButtonState.Pressed || state.dPad.down == ButtonState.Pressed || Input.GetButtonDown("VerticalGUI"))
+		if (state.thumbSticks.left.y.state == ButtonState.Pushed || state.dPad.up == ButtonState.Pushed || state.dPad.down == ButtonState.Pushed || Input.GetButtonDown("VerticalGUI"))
 		{
 			int pos = GetFocused();
 			if (pos != -1)
 			{
 				// Up
-				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0f)
+				if (state.thumbSticks.left.y.value > 0f || state.dPad.up == ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0f)
 				{
 					pos = (pos - 1 + _controls.Count) % _controls.Count;
 					// As in the create menu, this loops forever if no control is enabled.
@@ -56,7 +56,7 @@ public class FirstMenu : MonoBehaviour
 				_controls[0].Focus();
 		}
 		// No keepFocus check here, so Escape quits even while a control holds focus.
-		if (state.buttons.b == ButtonState.Pressed || Input.GetKeyDown(KeyCode.Escape))
+		if (state.buttons.b == ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape))
 			Quit();
 	}
 	private int GetFocused()

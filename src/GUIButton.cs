@@ -72,7 +72,7 @@ public class GUIButton : GUIControl
 			if (_gamepadControl)
 			{
 				GamePadState state = GamePadManager.self.GetState(0);
-				if (state.buttons.a == ButtonState.Pressed)
+				if (state.buttons.a == ButtonState.Pushed)
 					Validate();
 			}
 			if (_keyboardControl)

@@ -93,9 +93,9 @@ public class GUILeftRightSelector : GUIControl
 			if (_gamepadControl)
 			{
 				GamePadState state = GamePadManager.self.GetState(0);
-				if (state.thumbSticks.left.x.state == ButtonState.Pressed || state.dPad.left == ButtonState.Pressed || state.dPad.right == ButtonState.Pressed)
+				if (state.thumbSticks.left.x.state == ButtonState.Pushed || state.dPad.left == ButtonState.Pushed || state.dPad.right == ButtonState.Pushed)
 				{
-					if (state.thumbSticks.left.x.value > 0f || state.dPad.right == ButtonState.Pressed)
+					if (state.thumbSticks.left.x.value > 0f || state.dPad.right == ButtonState.Pushed)
 					{
 						Right();
 					}

@@ -178,7 +178,7 @@ public class GUITextField : GUIControl
 			// Only gamepad 0 is read.
 			GamePadState gps = GamePadManager.self.GetState (0);
 			// Enter edit mode by pressing enter or the gamepad's A button.
-			if (Input.GetKeyDown (KeyCode.Return) || gps.buttons.a == ButtonState.Pressed) {
+			if (Input.GetKeyDown (KeyCode.Return) || gps.buttons.a == ButtonState.Pushed) {
 				// Keeps focus while editing; StopEditing clears it again.
 				_keepFocus = true;
 				SetCursorIndex (_text.Length);

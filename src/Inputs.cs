@@ -21,7 +21,7 @@ public class Inputs : MonoBehaviour {
 	void Update () {
 		XInputDotNetPure.GamePadState state = GamePadManager.self.GetState(0);
 
-		if(state.buttons.b == XInputDotNetPure.ButtonState.Pressed || Input.GetKeyDown(KeyCode.Escape)){
+		if(state.buttons.b == XInputDotNetPure.ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape)){
 			Back();
 		}
 	}

@@ -273,10 +273,10 @@ public class LocalPlay : MonoBehaviour {
 
 			// Any horizontal stick or d-pad press moves one unlocked ship; the count wraps both
 			// ways: with 4 unlocked, 0 left gives 3.
-			if(state.thumbSticks.left.x.state == XInputDotNetPure.ButtonState.Pressed
-			   || state.dPad.left == XInputDotNetPure.ButtonState.Pressed
-			   || state.dPad.right == XInputDotNetPure.ButtonState.Pressed){
-				if(state.thumbSticks.left.x.value > 0 || state.dPad.right == XInputDotNetPure.ButtonState.Pressed){
+			if(state.thumbSticks.left.x.state == XInputDotNetPure.ButtonState.Pushed
+			   || state.dPad.left == XInputDotNetPure.ButtonState.Pushed
+			   || state.dPad.right == XInputDotNetPure.ButtonState.Pushed){
+				if(state.thumbSticks.left.x.value > 0 || state.dPad.right == XInputDotNetPure.ButtonState.Pushed){
 					_tempPlayers[i].unlockedIndex = (_tempPlayers[i].unlockedIndex+1) % ShipList.self.unlocked.Count;
 				}
 				else{
@@ -290,7 +290,7 @@ public class LocalPlay : MonoBehaviour {
 
 			// Confirms the ship. A team already chosen keeps its colour, and only the arrow toward
 			// the other side is shown.
-			if(state.buttons.a == XInputDotNetPure.ButtonState.Pressed){
+			if(state.buttons.a == XInputDotNetPure.ButtonState.Pushed){
 				_selectors[i].SetActive(false);
 				if(pi.teamId == -1){
 					_stats[i].teamLeft.SetActive(true);
@@ -314,16 +314,16 @@ public class LocalPlay : MonoBehaviour {
 
 			// B in ship selection leaves the whole lobby; in team selection it only goes back one
 			// step.
-			if(state.buttons.b == XInputDotNetPure.ButtonState.Pressed){
+			if(state.buttons.b == XInputDotNetPure.ButtonState.Pushed){
 				Back();
 			}
 			break;
 		case PlayerInfo.SelectionLevel.Team:
 
-			if(state.thumbSticks.left.x.state == XInputDotNetPure.ButtonState.Pressed
-			   || state.dPad.left == XInputDotNetPure.ButtonState.Pressed
-			   || state.dPad.right == XInputDotNetPure.ButtonState.Pressed){
-				if(state.thumbSticks.left.x.value > 0 || state.dPad.right == XInputDotNetPure.ButtonState.Pressed){
+			if(state.thumbSticks.left.x.state == XInputDotNetPure.ButtonState.Pushed
+			   || state.dPad.left == XInputDotNetPure.ButtonState.Pushed
+			   || state.dPad.right == XInputDotNetPure.ButtonState.Pushed){
+				if(state.thumbSticks.left.x.value > 0 || state.dPad.right == XInputDotNetPure.ButtonState.Pushed){
 					if(pi.teamId == 0){
 						_stats[i].select.Text = "select team";
 						_stats[i].teamLeft.SetActive(true);
@@ -365,7 +365,7 @@ public class LocalPlay : MonoBehaviour {
 				}
 			}
 			
-			if(state.buttons.b == XInputDotNetPure.ButtonState.Pressed){
+			if(state.buttons.b == XInputDotNetPure.ButtonState.Pushed){
 				_stats[i].teamLeft.SetActive(false);
 				_stats[i].teamRight.SetActive(false);
 				_stats[i].shipVisual.GetComponent<Renderer>().sharedMaterial.color = _playerColors[i];
@@ -379,7 +379,7 @@ public class LocalPlay : MonoBehaviour {
 		}
 		
 		// Start from any pad launches, whatever stage the others are at.
-		if(state.buttons.start == XInputDotNetPure.ButtonState.Pressed){
+		if(state.buttons.start == XInputDotNetPure.ButtonState.Pushed){
 			LaunchGame ();
 		}
 	}

@@ -36,14 +36,14 @@ public class MatchMaking : MonoBehaviour {
 	void Update () {
 		XInputDotNetPure.GamePadState state = GamePadManager.self.GetState(0);
 		
-		if(state.thumbSticks.left.y.state == XInputDotNetPure.ButtonState.Pressed
-		   || state.dPad.up == XInputDotNetPure.ButtonState.Pressed
-		   || state.dPad.down == XInputDotNetPure.ButtonState.Pressed
+		if(state.thumbSticks.left.y.state == XInputDotNetPure.ButtonState.Pushed
+		   || state.dPad.up == XInputDotNetPure.ButtonState.Pushed
+		   || state.dPad.down == XInputDotNetPure.ButtonState.Pushed
 		   || Input.GetButtonDown("VerticalGUI")){
 
 			int index = GetFocused();
 			if(index != -1){
-				if(state.thumbSticks.left.y.value > 0 || state.dPad.up == XInputDotNetPure.ButtonState.Pressed || Input.GetAxisRaw("VerticalGUI") > 0){
+				if(state.thumbSticks.left.y.value > 0 || state.dPad.up == XInputDotNetPure.ButtonState.Pushed || Input.GetAxisRaw("VerticalGUI") > 0){
 					// Moves focus up or down with wrap-around, skipping disabled controls; if
 					// every control were disabled this would loop forever.
 					index = (index-1+_controls.Count)%_controls.Count;
@@ -60,7 +60,7 @@ public class MatchMaking : MonoBehaviour {
 			}
 		}
 
-		if(state.buttons.b == XInputDotNetPure.ButtonState.Pressed || Input.GetKeyDown(KeyCode.Escape)){
+		if(state.buttons.b == XInputDotNetPure.ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape)){
 			Back();
 		}
 		

@@ -157,7 +157,7 @@ public class MatchManager : MonoBehaviour {
         } else if (_gamePaused) {
             // Only the device that opened the pause can close it: Escape for the keyboard, Start
             // on the same gamepad otherwise.
-            if ((_pausedBy == PlayerControl.Keyboard && Input.GetKeyDown(KeyCode.Escape)) || (_pausedBy != PlayerControl.Keyboard && GamePadManager.self.GetState((int)_pausedBy).buttons.start == ButtonState.Pressed)) {
+            if ((_pausedBy == PlayerControl.Keyboard && Input.GetKeyDown(KeyCode.Escape)) || (_pausedBy != PlayerControl.Keyboard && GamePadManager.self.GetState((int)_pausedBy).buttons.start == ButtonState.Pushed)) {
                 _gamePaused = false;
                 // In a network match time is never frozen, since the others keep playing; the
                 // pause only shows the menu.
@@ -171,7 +171,7 @@ public class MatchManager : MonoBehaviour {
             // Gamepads 0 to 3 are polled; the loop stops at the first Start pressed so that pad
             // becomes the owner of the pause.
             for (int i = 0; !_gamePaused && i < 4; i++) {
-                if (GamePadManager.self.GetState(i).buttons.start == ButtonState.Pressed) {
+                if (GamePadManager.self.GetState(i).buttons.start == ButtonState.Pushed) {
                     _gamePaused = true;
                     if (!_infos.networkMatch) { Time.timeScale = 0f; }
                     _pausedBy = (PlayerControl)i;
@@ -328,7 +328,7 @@ public class MatchManager : MonoBehaviour {
             // never moves focus onto a disabled button.
             current = GUI.enabled;
             GUI.SetNextControlName("Resume");
-            if (GUI.Button(new Rect(5, 27, 90, 40), "Resume") || (focusedControl == "Resume" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed)) {
+            if (GUI.Button(new Rect(5, 27, 90, 40), "Resume") || (focusedControl == "Resume" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed)) {
                 _gamePaused = false;
             }
             GUI.SetNextControlName("Return/Restart");
@@ -339,12 +339,12 @@ public class MatchManager : MonoBehaviour {
             right = GUI.enabled;
             // Once the match ends the button is disabled but still returns to the room by itself
             // when the ten second return timer runs out.
-            if (GUI.Button(new Rect(105, 27, 90, 40), Time.timeSinceLevelLoad > _infos.matchTime ? "To room ("+_returnTimer.ToString("F1")+")" : "To room") || (focusedControl == "Return/Restart" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed) || (Event.current.type == EventType.Repaint && _returnTimer <= 0f)) {
+            if (GUI.Button(new Rect(105, 27, 90, 40), Time.timeSinceLevelLoad > _infos.matchTime ? "To room ("+_returnTimer.ToString("F1")+")" : "To room") || (focusedControl == "Return/Restart" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed) || (Event.current.type == EventType.Repaint && _returnTimer <= 0f)) {
                 LoadMenu();
             }
             GUI.enabled = true;
             GUI.SetNextControlName("Quit");
-            if (GUI.Button(new Rect(205, 27, 90, 40), "Disconnect") || (focusedControl == "Quit" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed)) {
+            if (GUI.Button(new Rect(205, 27, 90, 40), "Disconnect") || (focusedControl == "Quit" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed)) {
                 // Only the host removes the game from the master server listing before
                 // disconnecting.
                 if (Network.isServer) {
@@ -361,18 +361,18 @@ public class MatchManager : MonoBehaviour {
             }
             current = GUI.enabled;
             GUI.SetNextControlName("Resume");
-            if (GUI.Button(new Rect(5, 27, 90, 40), "Resume") || (focusedControl == "Resume" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed)) {
+            if (GUI.Button(new Rect(5, 27, 90, 40), "Resume") || (focusedControl == "Resume" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed)) {
                 _gamePaused = false;
                 Time.timeScale = 1f;
             }
             GUI.enabled = true;
             
             GUI.SetNextControlName("Return/Restart");
-            if (GUI.Button(new Rect(105, 27, 90, 40), "Restart") || (focusedControl == "Return/Restart" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed)) {
+            if (GUI.Button(new Rect(105, 27, 90, 40), "Restart") || (focusedControl == "Return/Restart" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed)) {
                 Application.LoadLevel(Application.loadedLevel);
             }
             GUI.SetNextControlName("Quit");
-            if (GUI.Button(new Rect(205, 27, 90, 40), "Quit") || (focusedControl == "Quit" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pressed)) {
+            if (GUI.Button(new Rect(205, 27, 90, 40), "Quit") || (focusedControl == "Quit" && Event.current.type == EventType.Repaint && gpState.buttons.a == ButtonState.Pushed)) {
                 Application.LoadLevel("guiTemp");
             }
         }
@@ -380,13 +380,13 @@ public class MatchManager : MonoBehaviour {
         if (Event.current.type == EventType.Repaint) {
             switch (focusedControl) {
                 case "Resume":
-                    if (gpState.thumbSticks.left.x.state == ButtonState.Pressed) {
+                    if (gpState.thumbSticks.left.x.state == ButtonState.Pushed) {
                         GUI.FocusControl(gpState.thumbSticks.left.x.value > 0 ? "Return/Restart" : "Quit");
                     }
                 break;
 
                 case "Return/Restart":
-                    if (gpState.thumbSticks.left.x.state == ButtonState.Pressed) {
+                    if (gpState.thumbSticks.left.x.state == ButtonState.Pushed) {
                         if (gpState.thumbSticks.left.x.value > 0) {
                             GUI.FocusControl("Quit");
                         } else if (current) {
@@ -396,7 +396,7 @@ public class MatchManager : MonoBehaviour {
                 break;
 
                 case "Quit":
-                    if (gpState.thumbSticks.left.x.state == ButtonState.Pressed) {
+                    if (gpState.thumbSticks.left.x.state == ButtonState.Pushed) {
                         if (gpState.thumbSticks.left.x.value < 0 && right) {
                             GUI.FocusControl("Return/Restart");
                         } else if (current) {
@@ -406,7 +406,7 @@ public class MatchManager : MonoBehaviour {
                 break;
 
                 default:
-                    if (gpState.thumbSticks.left.x.state == ButtonState.Pressed) {
+                    if (gpState.thumbSticks.left.x.state == ButtonState.Pushed) {
                         GUI.FocusControl(current ? "Resume" : "Quit");
                     }
                 break;

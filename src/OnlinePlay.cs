@@ -42,16 +42,16 @@ public class OnlinePlay : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		GamePadState state = GamePadManager.self.GetState(0);
-		if(state.thumbSticks.left.y.state == ButtonState.Pressed ||
-		   state.dPad.up == ButtonState.Pressed ||
-		   state.dPad.down == ButtonState.Pressed ||
+		if(state.thumbSticks.left.y.state == ButtonState.Pushed ||
+		   state.dPad.up == ButtonState.Pushed ||
+		   state.dPad.down == ButtonState.Pushed ||
 		   Input.GetButtonDown ("VerticalGUI"))
 		{
 			int focused = GetFocused ();
 			if(focused != -1)
 			{
 				if(state.thumbSticks.left.y.value > 0.0f ||
-				   state.dPad.up == ButtonState.Pressed ||
+				   state.dPad.up == ButtonState.Pushed ||
 				    Input.GetAxisRaw ("VerticalGUI") > 0.0f)
 				{
 					// Adding Count before the modulo keeps the index non-negative when stepping up
@@ -79,7 +79,7 @@ public class OnlinePlay : MonoBehaviour {
 			}
 		}
 
-		if(state.buttons.b == ButtonState.Pressed ||
+		if(state.buttons.b == ButtonState.Pushed ||
 		   Input.GetKeyDown (KeyCode.Escape))
 		{
 			Back();

@@ -63,13 +63,13 @@ public class Options : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		GamePadState state = GamePadManager.self.GetState(0);
-		if(state.thumbSticks.left.y.state == ButtonState.Pressed ||
-		   state.dPad.up == ButtonState.Pressed ||
-		   state.dPad.down == ButtonState.Pressed ||
+		if(state.thumbSticks.left.y.state == ButtonState.Pushed ||
+		   state.dPad.up == ButtonState.Pushed ||
+		   state.dPad.down == ButtonState.Pushed ||
 		   Input.GetButtonDown ("VerticalGUI"))
 		{
 			if(state.thumbSticks.left.y.value > 0.0f ||
-			   state.dPad.up == ButtonState.Pressed ||
+			   state.dPad.up == ButtonState.Pushed ||
 			   Input.GetAxisRaw ("VerticalGUI") > 0.0f)
 			{
 				// Unlike the other menus this does not skip disabled controls and keeps its own
@@ -82,7 +82,7 @@ public class Options : MonoBehaviour {
 			}
 			_controls[_focused].Focus(false);
 		}
-		if(state.buttons.b == ButtonState.Pressed ||
+		if(state.buttons.b == ButtonState.Pushed ||
 		   Input.GetKeyDown (KeyCode.Escape))
 		{
 			Back();

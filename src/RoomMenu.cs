@@ -124,16 +124,16 @@ public class RoomMenu : MonoBehaviour {
 
 	void Update () {
 		GamePadState state = GamePadManager.self.GetState(0);
-		if(state.thumbSticks.left.y.state == ButtonState.Pressed ||
-		   state.dPad.up == ButtonState.Pressed ||
-		   state.dPad.down == ButtonState.Pressed ||
+		if(state.thumbSticks.left.y.state == ButtonState.Pushed ||
+		   state.dPad.up == ButtonState.Pushed ||
+		   state.dPad.down == ButtonState.Pushed ||
 		   Input.GetButtonDown ("VerticalGUI"))
 		{
 			int focused = GetFocused ();
 			if(focused != -1)
 			{
 				if(state.thumbSticks.left.y.value > 0.0f ||
-				   state.dPad.up == ButtonState.Pressed ||
+				   state.dPad.up == ButtonState.Pushed ||
 				   Input.GetAxisRaw ("VerticalGUI") > 0.0f)
 				{
 					focused = (focused - 1 + _controls.Count) % _controls.Count;
@@ -154,7 +154,7 @@ public class RoomMenu : MonoBehaviour {
 				_controls[0].Focus(false);
 			}
 		}
-		if(state.buttons.b == ButtonState.Pressed ||
+		if(state.buttons.b == ButtonState.Pushed ||
 		   Input.GetKeyDown (KeyCode.Escape))
 		{
 			Back();

@@ -33,7 +33,7 @@ public class SplashScreen : MonoBehaviour {
 	void Update()
 	{
 		GamePadState state = GamePadManager.self.GetState(0);
-		if(state.buttons.start == ButtonState.Pressed ||
+		if(state.buttons.start == ButtonState.Pushed ||
 		   Input.GetKeyDown (KeyCode.Return) ||
 		   Input.GetKeyDown (KeyCode.Escape))
 		{

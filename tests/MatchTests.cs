@@ -11,8 +11,8 @@ public class MatchTests : GameTest
 
     void Open(string level) { Load(level); Run("frames 1"); }
     void Lobby() { Open("guiTemp"); Run("key Return", "frames 2"); }
-    void Press(int pad, string b) { Run($"pad {pad} {b} down", "frames 2", $"pad {pad} {b} up", "frames 2"); }
-    void Stick(int pad) { Run($"pad {pad} stick left 1 0", "frames 2", $"pad {pad} stick left 0 0", "frames 2"); }
+    void Press(int pad, string b) { Run($"pad {pad} {b} down", "frames 1", $"pad {pad} {b} up", "frames 2"); }
+    void Stick(int pad) { Run($"pad {pad} stick left 1 0", "frames 1", $"pad {pad} stick left 0 0", "frames 2"); }
     void PadJoins(int pad, string side) { Run($"pad {pad} connect", "frames 2"); Press(pad, "a"); Press(pad, side); }
     void Mouse(string arrow) { Run($"click \"Local Play/Mouse/{arrow}\"", "frames 1"); }
     // Quiet: the computer ships are switched off before their first frame.

@@ -53,7 +53,7 @@ public class MenuTests : GameTest
     [Fact]
     public void SplashSkipsOnReturnEscapeOrPadStartOnly()
     {
-        var skips = new[] { new[] { "key Return" }, new[] { "key Escape" }, new[] { "pad 0 start down", "frames 2", "pad 0 start up" } };
+        var skips = new[] { new[] { "key Return" }, new[] { "key Escape" }, new[] { "pad 0 start down", "frames 1", "pad 0 start up" } };
         foreach (string[] skip in skips)
         {
             Open("splash");
@@ -80,9 +80,9 @@ public class MenuTests : GameTest
         Assert.Equal("Local", Focused());
 
         Find("Main Menu/Online").GetComponent<GUIControl>().Disable();
-        Run("pad 0 down down", "frames 2", "pad 0 down up", "frames 2");
+        Run("pad 0 down down", "frames 1", "pad 0 down up", "frames 2");
         Assert.Equal("Options", Focused());
-        Run("pad 0 stick left 0 1", "frames 2", "pad 0 stick left 0 0", "frames 2");
+        Run("pad 0 stick left 0 1", "frames 1", "pad 0 stick left 0 0", "frames 2");
         Assert.Equal("Local", Focused());
     }
 
@@ -93,7 +93,7 @@ public class MenuTests : GameTest
         {
             { "Local Play", new[] { "key Return" } },
             { "Online Play", new[] { "click \"Main Menu/Online\"" } },
-            { "Options", new[] { "key DownArrow", "frames 1", "key DownArrow", "frames 1", "pad 0 a down", "frames 2", "pad 0 a up" } },
+            { "Options", new[] { "key DownArrow", "frames 1", "key DownArrow", "frames 1", "pad 0 a down", "frames 1", "pad 0 a up" } },
             { "Inputs", new[] { "click \"Main Menu/Inputs\"" } },
         };
         foreach (var c in cases)
@@ -116,8 +116,8 @@ public class MenuTests : GameTest
 
         Program.Setup();
         Open("guiTemp");
-        // Pad buttons act from the second frame of a press, the first one being its push edge.
-        Run("pad 0 connect", "pad 0 b down", "frames 2");
+        // A pad press acts on the frame after it, once GamePadManager has given its push edge.
+        Run("pad 0 connect", "pad 0 b down", "frames 1");
         Assert.False(Runtime.quitRequested);
         Run("frames 1");
         Assert.True(Runtime.quitRequested);
@@ -128,7 +128,7 @@ public class MenuTests : GameTest
     {
         Open("guiTemp");
         Run("pad 0 connect");
-        foreach (string[] back in new[] { new[] { "key Return" }, new[] { "key Escape" }, new[] { "pad 0 b down", "frames 2", "pad 0 b up" } })
+        foreach (string[] back in new[] { new[] { "key Return" }, new[] { "key Escape" }, new[] { "pad 0 b down", "frames 1", "pad 0 b up" } })
         {
             Run("click \"Main Menu/Inputs\"", "frames 1");
             Assert.True(Shown("Inputs"));
@@ -178,7 +178,7 @@ public class MenuTests : GameTest
         Run("pad 0 connect", "click \"Main Menu/Options\"", "frames 2");
         Run("click \"Options/Quality/LeftArrow\"", "frames 1");
         Assert.StartsWith("medium aa2x everyframe medium", Options());
-        Run("pad 0 left down", "frames 2", "pad 0 left up", "frames 2");
+        Run("pad 0 left down", "frames 1", "pad 0 left up", "frames 2");
         Assert.StartsWith("low none none low", Options());
         Run("key DownArrow", "frames 1", "key LeftArrow", "frames 1");
         Assert.StartsWith("custom aa8x none low", Options());
@@ -244,7 +244,7 @@ public class MenuTests : GameTest
         Run("key X", "frames 1");
         Assert.Equal("tesbcdef1", name.text);
 
-        Run("key DownArrow", "frames 1", "pad 0 a down", "frames 3", "pad 0 a up", "key Z", "frames 1", "key Return", "frames 1");
+        Run("key DownArrow", "frames 1", "pad 0 a down", "frames 1", "pad 0 a up", "frames 1", "key Z", "frames 1", "key Return", "frames 1");
         Assert.Equal("testz", Find("Create Room/Password").GetComponent<GUITextField>().text);
         Assert.Equal("00000", Text("Create Room/Password/Text").Text);
         // A click starts editing where it lands: the screen's centre is 3 letters into the field.
@@ -286,5 +286,29 @@ public class MenuTests : GameTest
             seen.Add(states[0]);
         }
         Assert.Equal(new[] { ButtonState.Pushed, ButtonState.Pressed, (ButtonState)3, ButtonState.Released }, seen);
+    }
+
+    [Fact]
+    public void APadPressHeldSeveralFramesActsOnceInTheMenusAndThePause()
+    {
+        Open("guiTemp");
+        Run("pad 0 connect", "click \"Main Menu/Inputs\"", "frames 1", "pad 0 b down", "frames 6", "pad 0 b up", "frames 2");
+        Assert.True(Shown("Main Menu") && !Shown("Inputs") && !Runtime.quitRequested);
+        string before = Focused();
+        Run("key DownArrow", "frames 1");
+        string oneStep = Focused();
+        Run("key UpArrow", "frames 1", "pad 0 down down", "frames 6", "pad 0 down up", "frames 2");
+        Assert.NotEqual(before, oneStep);
+        Assert.Equal(oneStep, Focused());
+
+        Open("game2");
+        var paused = new List<bool>();
+        Run("pad 0 start down");
+        for (int frame = 0; frame < 6; frame++)
+        {
+            Run("frames 1");
+            paused.Add(MatchManager.self.gamePaused);
+        }
+        Assert.Equal(new[] { false, true, true, true, true, true }, paused);
     }
 }

@@ -106,7 +106,7 @@ public class OnlineTests : GameTest
         Assert.True(rooms[3].isFocused);
         Run("key RightArrow", "frames 2");
         Assert.True(rooms[0].isFocused);
-        Run("pad 0 connect", "pad 0 down down", "frames 2", "pad 0 down up", "frames 2");
+        Run("pad 0 connect", "pad 0 down down", "frames 1", "pad 0 down up", "frames 2");
         Assert.True(rooms[3].isFocused);
         Run("key DownArrow", "frames 2");
         Assert.True(Find("Browse Rooms/Back").GetComponent<GUIButton>().isFocused);

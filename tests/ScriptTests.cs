@@ -65,8 +65,8 @@ public class ScriptTests : GameTest
         {
             Run("pad 0 connect");
             Load("guiTemp");
-            Run("frames 2", "click \"Main Menu/Local\"", "frames 2", "pad 0 a down", "frames 2", "pad 0 a up", "frames 2",
-                "pad 0 left down", "frames 2", "pad 0 left up", "key Return", "frames 40", "pad 0 leftstick down", "frames 2");
+            Run("frames 2", "click \"Main Menu/Local\"", "frames 2", "pad 0 a down", "frames 1", "pad 0 a up", "frames 2",
+                "pad 0 left down", "frames 1", "pad 0 left up", "key Return", "frames 40", "pad 0 leftstick down", "frames 2");
             Assert.Empty(Shots());
             Run("pad 0 leftstick up", "frames 30", "pad 0 leftstick down", "frames 2", "pad 0 leftstick up", "frames 30",
                 "pad 0 rightstick down", "frames 2");
