@@ -97,6 +97,9 @@ public class GuiTemp : MonoBehaviour
 
 	private void Start()
 	{
+		// Time scale is reset because every way back from a match leaves it at 0, and the host
+		// list refresh of the menus runs on scaled time.
+		Time.timeScale = 1;
 		_networkView = GetComponent<NetworkView>();
 		_infos = FindObjectOfType(typeof(MatchInfo)) as MatchInfo;
 

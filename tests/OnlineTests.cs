@@ -89,6 +89,16 @@ public class OnlineTests : GameTest
         Assert.True(Shown("Online Play"));
     }
 
+    /// <summary>A local match quit from its pause stops time; the menus run again and list a room opened later.</summary>
+    [Fact]
+    public void BrowseRoomsRefreshesAfterAMatchQuitFromItsPause()
+    {
+        Load("game2");
+        Run("frames 3", "key Escape", "frames 2", "gui Quit", "frames 3", "click \"Main Menu/Online\"", "frames 2");
+        Run("click \"Online Play/Browse Rooms\"", "frames 2", "room alpha 3 10 10", "frames 300");
+        Assert.Equal("alpha", Text("Browse Rooms/Rooms/RoomGUI(Clone)/GameName"));
+    }
+
     [Fact]
     public void BrowseRoomsShowsTheGridAndConnects()
     {
