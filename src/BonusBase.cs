@@ -98,6 +98,7 @@ public abstract class BonusBase : MonoBehaviour{
         _taken = true;
         GetComponent<Collider>().enabled = false;
         GetComponent<Renderer>().enabled = false;
+        transform.GetChild(0).GetComponent<Light>().enabled = false;
         if (_instantEffect)
         {
             ApplyEffect(NetworkView.Find(id).gameObject.GetComponent<ShipFunctions>());

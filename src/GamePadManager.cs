@@ -74,8 +74,8 @@ public class GamePadManager : MonoBehaviour {
                 nst.buttons.x = GetFixedState (nst.buttons.x, st.buttons.x);
                 nst.buttons.y = GetFixedState (nst.buttons.y, st.buttons.y);
             }
-            // The stored state holds edge values, so the next frame compares Pushed or value 3
-            // against new raw values, and GetFixedState gives back the raw value then.
+            // The stored state holds edge values; GetFixedState takes Pushed as pressed and value 3
+            // as released when it compares them with the next raw values.
             _prevStates [i] = nst;
         }
     }
@@ -88,13 +88,14 @@ public class GamePadManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Pressed after Released gives Pushed for one frame; Released after Pressed gives value 3, the
-    /// release edge.
+    /// Pressed after Released (or its edge 3) gives Pushed for one frame; Released after Pressed (or
+    /// Pushed) gives value 3, the release edge.
     /// </summary>
     private ButtonState GetFixedState(ButtonState now, ButtonState before) {
-        if (now == ButtonState.Pressed && before == ButtonState.Released)
+        bool wasDown = before == ButtonState.Pressed || before == ButtonState.Pushed;
+        if (now == ButtonState.Pressed && !wasDown)
             return ButtonState.Pushed;
-        if (now == ButtonState.Released && before == ButtonState.Pressed)
+        if (now == ButtonState.Released && wasDown)
             return (ButtonState)3;
         return now;
     }

@@ -10,7 +10,7 @@ public class Joystick : MonoBehaviour
     private int _maxRadius = 20;
 
     /// <summary>
-    /// Shared by every stick so they do not take the same finger; filled by the first one to start.
+    /// Shared by every stick so they do not take the same finger; filled again by each one to start.
     /// </summary>
     private static Joystick[] _joysticks;
     private GUITexture _texture;
@@ -28,8 +28,7 @@ public class Joystick : MonoBehaviour
         _texture = GetComponent<GUITexture>();
         _defaultRect = _texture.pixelInset;
 
-        if (_joysticks == null)
-            _joysticks = FindObjectsOfType<Joystick>();
+        _joysticks = FindObjectsOfType<Joystick>();
     }
 
     void Update()

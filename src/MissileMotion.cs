@@ -26,7 +26,7 @@ public class MissileMotion : MonoBehaviour {
     /** Vitesse du missile **/
     public float speed { get { return _speed; } set { _speed = value; } }
     /** Le missile est-il en mouvement ? Si non, il s'arrête de manière instantannée **/
-    public bool moving { get { return _moving; } set { _moving = value; if (value) { _rigidbody.velocity = transform.rotation*Vector3.up*_speed; } } }
+    public bool moving { get { return _moving; } set { _moving = value; if (value) { _rigidbody.velocity = transform.rotation*Vector3.up*_speed; } else { _rigidbody.velocity = Vector3.zero; } } }
     /** Le missile est-il un laser ? **/
     public bool isLaser { get { return _isLaser; } }
 

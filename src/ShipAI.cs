@@ -223,9 +223,9 @@ public class ShipAI : MonoBehaviour {
 			}
 		}
 
-		// The cooldown runs only while no bonus is held and stops at the first value at or below
-		// zero.
-		if(_bonusTimer > 0f && _shipFunctions.currentBonus == null) {
+		// The cooldown runs only while no bonus is held and stops at the first value below zero, so
+		// it also runs out from its start value of zero.
+		if(_bonusTimer >= 0f && _shipFunctions.currentBonus == null) {
 			_bonusTimer -= Time.deltaTime;
 		}
 	}

@@ -174,6 +174,7 @@ public class ShipController : MonoBehaviour {
         RenderTexture.active = null;
         Destroy(rt);
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         // Only the file write runs on the pool; Unity calls above must stay on the main thread.
         ThreadPool.QueueUserWorkItem(WriteScreenshot, bytes);
 	}

@@ -91,6 +91,7 @@ public class blur : MonoBehaviour
 				tex.SetPixel(c, r, getRes(ref data, size));
 			}
 		}
+		tex.Apply ();
 	}
 
 	void resetData(ref Color[,] data, int size)

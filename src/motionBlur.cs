@@ -67,6 +67,7 @@ public class motionBlur : MonoBehaviour
 				tex.SetPixel(c, r, Color.Lerp(oldTex.GetPixel(c, r), tex.GetPixel(c, r), 0.5f));
 			}
 		}
+		tex.Apply ();
 		// The previous frame is freed once blended in (on the first frame it is this one).
 		if (oldTex != tex) Object.DestroyImmediate(oldTex);
 		oldTex = tex;

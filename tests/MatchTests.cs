@@ -143,6 +143,14 @@ public class MatchTests : GameTest
         Run("frames 1");
         ShipFunctions carrier = ball.takenBy;
         Assert.Same(M.goals[(carrier.idTeam + 1) % 2].transform, carrier.GetComponent<SimpleAI2D>().Objective);
+
+        // No bonus used yet: a ship of the other team goes for one offered near it.
+        BonusSpawner spawner = Find("BonusSpawners/BonusSpawner1").GetComponent<BonusSpawner>().Set("_timer", 15f);
+        ShipFunctions hunter = M.ships.GetShipFunctions((carrier.idTeam + 1) % 2)[0];
+        Run("frames 1");
+        hunter.transform.position = spawner.transform.position + Vector3.right * 3f;
+        Run("frames 1");
+        Assert.Same(spawner.transform, hunter.GetComponent<SimpleAI2D>().Objective);
     }
 
     [Fact]
