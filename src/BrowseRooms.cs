@@ -58,6 +58,7 @@ public class BrowseRooms : MonoBehaviour
 	private void OnEnable()
 	{
 		// Controls
+		_back.gameObject.SetActive(true);
 		_back.Focus();
 		// Controls
 		_passwordObject.SetActive(false);
@@ -158,7 +159,7 @@ public class BrowseRooms : MonoBehaviour
 					}
 				}
 				// Horizontal changement
-				else if (state.thumbSticks.left.x.state == ButtonState.Pushed || state.dPad.left == ButtonState.Pushed || state.dPad.right == ButtonState.Pushed || Input.GetButtonDown("HorizontalGUI"))
+				else if (_rooms.Count != 0 && (state.thumbSticks.left.x.state == ButtonState.Pushed || state.dPad.left == ButtonState.Pushed || state.dPad.right == ButtonState.Pushed || Input.GetButtonDown("HorizontalGUI")))
 				{
 					int pos = _rooms.IndexOf(_rooms.Find(x => x.isFocused));
 					// Left and right wrap across the whole list rather than within a row: from the

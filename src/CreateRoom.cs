@@ -66,7 +66,7 @@ public class CreateRoom : MonoBehaviour
 				_controls[0].Focus();
 		}
 		// Back
-		if (!(_controls[GetFocused()].keepFocus))
+		if (GetFocused() == -1 || !(_controls[GetFocused()].keepFocus))
 			if (state.buttons.b == ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape))
 				Back();
 	}

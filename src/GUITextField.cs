@@ -197,8 +197,10 @@ public class GUITextField : GUIControl
 	// Enter edit mode with the mouse.
 	void OnMouseDown()
 	{
-		if (!_isFocused)
-			Focus (true);
+		// A disabled field refuses the focus and is not edited; an edited one keeps the focus.
+		if (!_isFocused && !Focus (true))
+			return;
+		_keepFocus = true;
 		// The depth is the camera's distance to the z = 0 plane, so the point lands on the field's
 		// plane.
 		Vector3 gPos = Camera.main.ScreenToWorldPoint (new Vector3 (Input.mousePosition.x, Input.mousePosition.y, -Camera.main.transform.position.z));
@@ -220,7 +222,7 @@ public class GUITextField : GUIControl
 	private void AddCharacter(string character)
 	{
 		// Once the text reaches _maxLength, further keys are ignored.
-		if (_text.Length != _maxLength) {
+		if (_text.Length < _maxLength) {
 			_text = _text.Insert (_cursorIndex, character);
 			SetCursorIndex (_cursorIndex + 1);
 			if (_passwordMode)

@@ -116,7 +116,8 @@ public class GuiTemp : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.O))
+		// Only from the main menu, so an O typed in a text field or the room chat stays there.
+		if (_firstMenu.activeSelf && Input.GetKeyDown(KeyCode.O))
 		{
 			_guiLevel = GuiLevel.OnlinePlay;
 			_firstMenu.SetActive(false);
@@ -306,6 +307,8 @@ public class GuiTemp : MonoBehaviour
 		{
 			if (_room.password.Length >= 4)
 				Network.incomingPassword = _room.password;
+			else
+				Network.incomingPassword = string.Empty;
 
 			ResetTeam();
 
@@ -316,7 +319,8 @@ public class GuiTemp : MonoBehaviour
 			_scrollPosition = Vector2.zero;
 			_scrollPositionChat = Vector2.zero;
 			_chatMessages = new Queue<ChatMessage>();
-			_guiLevel = GuiLevel.RoomMenu;
+			if (!_serverCreationFailed)
+				_guiLevel = GuiLevel.RoomMenu;
 		}
 		GUI.enabled = true;
 		GUI.SetNextControlName("Cancel");
@@ -861,7 +865,9 @@ public class GuiTemp : MonoBehaviour
 	private void StartServer()
 	{
 		NetworkConnectionError nce = Network.InitializeServer(14, 4242, !Network.HavePublicAddress());
-		MasterServer.RegisterHost(_typeName, _room.name, _maxOnlinePlayer.ToString());
+		_serverCreationFailed = nce != NetworkConnectionError.NoError;
+		if (!_serverCreationFailed)
+			MasterServer.RegisterHost(_typeName, _room.name, _maxOnlinePlayer.ToString());
 	}
 
 	private void StopServer()

@@ -369,6 +369,7 @@ public class LocalPlay : MonoBehaviour {
 				_stats[i].teamLeft.SetActive(false);
 				_stats[i].teamRight.SetActive(false);
 				_stats[i].shipVisual.GetComponent<Renderer>().sharedMaterial.color = _playerColors[i];
+				_stats[i].shipVisual.GetComponent<Renderer>().sharedMaterial.SetColor("_Color2",Color.Lerp(_playerColors[i],Color.white,0.5f));
 				_selectors[i].SetActive(true);
 				_tempPlayers[i].selectionLevel = PlayerInfo.SelectionLevel.Ship;
 				_tempPlayers[i].teamId = -1;
@@ -438,6 +439,7 @@ public class LocalPlay : MonoBehaviour {
 		_tempPlayers[index].ship = ShipList.self.unlocked[index];
 		_tempPlayers[index].unlockedIndex = index;
 		_tempPlayers[index].teamId = -1;
+		UpdateShip(index);
 	}
 	private void ResetTeam(){
 		for(int i=0; i<_infos.players.Length; i++){

@@ -177,7 +177,8 @@ public class OnlineManager : MonoBehaviour {
 	// ===========================
 	public void StartServer() {
 		NetworkConnectionError e = Network.InitializeServer(14, 4242, !Network.HavePublicAddress());
-		MasterServer.RegisterHost(_typeName, _room.name, _room.maxPlayers.ToString());
+		if (e == NetworkConnectionError.NoError)
+			MasterServer.RegisterHost(_typeName, _room.name, _room.maxPlayers.ToString());
 	}
 
 	public void StopServer() {
@@ -198,6 +199,8 @@ public class OnlineManager : MonoBehaviour {
 		if (CheckRoom()) {
 			if (password.Length > 3)
 				Network.incomingPassword = password;
+			else
+				Network.incomingPassword = String.Empty;
 
 			ResetTeam();
 			StartServer();
@@ -397,7 +400,7 @@ public class OnlineManager : MonoBehaviour {
 	// LOAD GAME
 	// ===========================
 	[RPC]
-	void LoadGame() {
+	IEnumerator LoadGame() {
 		if (Network.isServer) {
 			Network.SetSendingEnabled(0, false);
 		} else {
@@ -407,6 +410,8 @@ public class OnlineManager : MonoBehaviour {
 
 		Network.SetLevelPrefix(2);
 		Application.LoadLevel("game2");
+		// The level loads at the end of this frame; the group starts again once it is in.
+		yield return null;
 
 		if (Network.isServer) {
 			Network.SetSendingEnabled(0, true);

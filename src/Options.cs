@@ -46,6 +46,7 @@ public class Options : MonoBehaviour {
 
 	void OnEnable () {
 		_controls [0].Focus (false);
+		_focused = 0;
 		// Selector values are filled one frame later, after the Start calls of this object and the
 		// selectors have run, so _gameSave and the selectors exist.
 		StartCoroutine (SetValues ());

@@ -320,6 +320,7 @@ public class RoomMenu : MonoBehaviour {
 				_players[i].ship.sharedMaterial = ShipList.self.blueShips[player.ship];
 			}
 			_players[i].text.Text = player.networkPlayer.ipAddress;
+			_players[i].text.TextColor = _infos.teamColors[player.teamId];
 		}
 	}
 

@@ -35,10 +35,10 @@ public class my3DText : MonoBehaviour {
 	[SerializeField] private myLetter[]	_alphabet = new myLetter[1];
 	
 	/// <summary>
-	/// Shared by every instance, keyed by text color, so texts of one color reuse a single material
-	/// set.
+	/// Shared by every instance, keyed by font material, character list and text color, so texts of
+	/// one font and color reuse a single material set.
 	/// </summary>
-	static Dictionary<Color, Material[]> _materialLib = new Dictionary<Color, Material[]>();
+	static Dictionary<System.Tuple<Material, string, Color>, Material[]> _materialLib = new Dictionary<System.Tuple<Material, string, Color>, Material[]>();
 	
 	public Color TextColor {
 		get {
@@ -113,7 +113,7 @@ public class my3DText : MonoBehaviour {
 			matLib[i].SetColor("_Color", ((_alphabet[i].forcedColor) ? (_alphabet[i].Color) : (_textColor)));
 			matLib[i].SetTexture("_MainTex", _alphabet[i].texture);
 		}
-		_materialLib.Add(color, matLib);
+		_materialLib.Add(System.Tuple.Create(_fontMaterial, characterList, color), matLib);
 	}
 	
 	void generateString() {
@@ -142,11 +142,12 @@ public class my3DText : MonoBehaviour {
 		transform.localScale = new Vector3(1, 1, 1);
 		_3dString = new GameObject[_Text.Length];
 		
-		if (!_materialLib.ContainsKey(_textColor)) {
+		System.Tuple<Material, string, Color> key = System.Tuple.Create(_fontMaterial, characterList, _textColor);
+		if (!_materialLib.ContainsKey(key)) {
 			generateMaterials(_textColor);
 		}
 		
-		_myMatData = _materialLib[_textColor];
+		_myMatData = _materialLib[key];
 		for (int i = 0; i < _Text.Length; i++) {
 			_3dString[i] = null;
 			for(int j = 0; j < _alphabet.Length; j++) {

@@ -71,6 +71,8 @@ public class GuiTempTests : GameTest
         Assert.Equal("secret", Network.incomingPassword);
         Assert.True(Sent("MasterServer.RegisterHost G.O.D.S_Beta \"My room\" \"4\""));
         Assert.Equal(new[] { "", "Switch Team", "Control : Pad1", "Send", "Launch Game", "Destroy room" }, Texts("button"));
+        Run("key O", "frames 1");
+        Assert.Equal("Online Room", Texts("label")[0]);
     }
 
     [Fact]

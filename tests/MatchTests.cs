@@ -45,7 +45,8 @@ public class MatchTests : GameTest
         Press(1, "b"); Assert.Equal("select ship", Tx(Pad2 + "Select"));
         Press(1, "b"); Assert.True(On("Main Menu") && !On("Local Play"));
 
-        Run("key Return", "frames 2", "key Escape", "frames 2"); Assert.True(On("Main Menu"));
+        Run("key Return", "frames 2"); Assert.Equal("bolt", Tx(Pad2 + "ShipName"));
+        Run("key Escape", "frames 2"); Assert.True(On("Main Menu"));
         Run("key Return", "frames 2", "pad 1 disconnect", "frames 2"); Assert.False(On("Local Play/Pad2"));
         PadJoins(1, "right");
         Run("click \"Local Play/ShipDisplay(Clone)#3\"", "frames 1"); Mouse("TeamLeft");

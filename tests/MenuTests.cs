@@ -199,6 +199,9 @@ public class MenuTests : GameTest
         Material m = quads[1].GetComponent<Renderer>().sharedMaterial;
         Assert.Equal(Find("Main Menu/Local").GetComponent<GUIButton>().color, m.color);
         Assert.Equal("Letter o", m.mainTexture.name);
+        my3DText other = Assets.Text(new GameObject("Other"), "local", local.TextColor).Set("_fontMaterial", Assets.Material("Other font"));
+        Run("frames 1");
+        Assert.Equal("Other font", other.transform.GetChild(1).GetComponent<Renderer>().sharedMaterial.name);
 
         GUIButton online = Find("Main Menu/Online").GetComponent<GUIButton>();
         online.Disable();
@@ -250,6 +253,9 @@ public class MenuTests : GameTest
         // A click starts editing where it lands: the screen's centre is 3 letters into the field.
         Run("click \"Create Room/Name\"", "frames 1", "key Delete", "frames 1", "key K", "frames 1");
         Assert.Equal("teskcdef1", name.text);
+        // Edited from a click, it keeps the focus when the mouse reaches another control.
+        Run("click \"Create Room/Launch\"", "frames 1");
+        Assert.True(Focused() == "Name" && Shown("Create Room/Name/Cursor") && !Network.isServer);
     }
 
     [Fact]

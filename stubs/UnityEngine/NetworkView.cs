@@ -151,7 +151,8 @@ namespace UnityEngine
                     object[] call = Fit(m, args, parse, info);
                     if (call == null) continue;
                     found = true;
-                    try { m.Invoke(c, call); }
+                    // An RPC that yields runs as a coroutine of its script, as in Unity.
+                    try { if (m.Invoke(c, call) is System.Collections.IEnumerator routine) ((MonoBehaviour)c).StartCoroutine(routine); }
                     catch (Exception e) { Runtime.PrintException(e); }
                     break;
                 }
