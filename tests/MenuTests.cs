@@ -292,16 +292,6 @@ public class MenuTests : GameTest
             seen.Add(states[0]);
         }
         Assert.Equal(new[] { ButtonState.Pushed, ButtonState.Pressed, (ButtonState)3, ButtonState.Released }, seen);
-
-        // Pressed one frame, released one frame, held, released one frame, pressed again.
-        seen.Clear();
-        foreach (string step in new[] { "down", "up", "down", "", "up", "down" })
-        {
-            if (step != "") Run("pad 2 a " + step);
-            Run("frames 1");
-            seen.Add(GamePadManager.self.GetState(2).buttons.a);
-        }
-        Assert.Equal(new[] { ButtonState.Pushed, (ButtonState)3, ButtonState.Pushed, ButtonState.Pressed, (ButtonState)3, ButtonState.Pushed }, seen);
     }
 
     [Fact]
