@@ -72,10 +72,10 @@ public class GigaLaserVisual : MonoBehaviour
         _middleDynamic.transform.parent = transform;
         _middleDynamic.transform.localScale = _middle.transform.localScale + new Vector3(0, 0.2f);
 
-        StartCoroutine(TheFunction());
+        StartCoroutine(ExtendThenRelease());
     }
 
-    IEnumerator TheFunction()
+    IEnumerator ExtendThenRelease()
     {
         Vector3 topBasePosition = _top.transform.localPosition;
         Vector3 middleBasePos = _middle.transform.localPosition;

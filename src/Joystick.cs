@@ -128,7 +128,7 @@ public class Joystick : MonoBehaviour
         int count = Input.touchCount;
 
         float minSqrDistance = float.PositiveInfinity;
-        float tmp;
+        float sqrDistance;
         int closestTouch = -1;
 
         for (int i = 0; i < count; i++)
@@ -137,9 +137,9 @@ public class Joystick : MonoBehaviour
 
             if (!IsFingerTaken(i))
             {
-                if ((tmp = (touch.position - _lastPosition).sqrMagnitude) < minSqrDistance)
+                if ((sqrDistance = (touch.position - _lastPosition).sqrMagnitude) < minSqrDistance)
                 {
-                    minSqrDistance = tmp;
+                    minSqrDistance = sqrDistance;
                     closestTouch = i;
                 }
             }

@@ -39,7 +39,7 @@ public class RoomMenu : MonoBehaviour {
 	bool _playerTypeCallbackAdded = true;
 
 	OnlineManager _onlineManager;
-	GameObject _meRenderer;
+	GameObject _meShip;
 	my3DText _meText;
 	MatchInfo _infos;
 	int _connected;
@@ -47,7 +47,7 @@ public class RoomMenu : MonoBehaviour {
 	void Awake () {
 		_onlineManager = FindObjectOfType<OnlineManager> ();
 		_onlineManager.setPlayerTypeCallback += PlayerTypeSetted;
-		_meRenderer = _me.transform.FindChild ("Ship").gameObject;
+		_meShip = _me.transform.FindChild ("Ship").gameObject;
 		_meText = _me.GetComponentInChildren<my3DText> ();
 		_infos = FindObjectOfType<MatchInfo> ();
 		if (_infos.networkMatch)
@@ -81,9 +81,9 @@ public class RoomMenu : MonoBehaviour {
 		// visuals are set up then.
 		if (gameObject.activeSelf)
 		{
-			_meRenderer.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[ShipList.self.unlocked[0]];
+			_meShip.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[ShipList.self.unlocked[0]];
 			_meText.TextColor = _infos.teamColors[0];
-			_meRenderer.transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, (int)ShipList.self[ShipList.self.unlocked[0]].rotation));
+			_meShip.transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, (int)ShipList.self[ShipList.self.unlocked[0]].rotation));
 			_controls[0].Focus(false);
 			if(Network.isClient)
 			{
@@ -188,14 +188,14 @@ public class RoomMenu : MonoBehaviour {
 			// storing again.
 			_onlineManager.room.players[0] = me;
 			_onlineManager.UpdateShip(me.ship);
-			_meRenderer.transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, (int)ShipList.self[me.ship].rotation));
+			_meShip.transform.rotation = Quaternion.Euler(new Vector3(0.0f, 0.0f, (int)ShipList.self[me.ship].rotation));
 			if(me.teamId == 0)
 			{
-				_meRenderer.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[me.ship];
+				_meShip.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[me.ship];
 			}
 			else
 			{
-				_meRenderer.GetComponent<Renderer>().sharedMaterial = ShipList.self.blueShips[me.ship];
+				_meShip.GetComponent<Renderer>().sharedMaterial = ShipList.self.blueShips[me.ship];
 			}
 		}
 
@@ -212,11 +212,11 @@ public class RoomMenu : MonoBehaviour {
 			_meText.TextColor = _infos.teamColors[me.teamId];
 			if(me.teamId == 0)
 			{
-				_meRenderer.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[me.ship];
+				_meShip.GetComponent<Renderer>().sharedMaterial = ShipList.self.redShips[me.ship];
 			}
 			else
 			{
-				_meRenderer.GetComponent<Renderer>().sharedMaterial = ShipList.self.blueShips[me.ship];
+				_meShip.GetComponent<Renderer>().sharedMaterial = ShipList.self.blueShips[me.ship];
 			}
 		}
 	}
@@ -283,7 +283,7 @@ public class RoomMenu : MonoBehaviour {
 			// Controls 0 to 2 are disabled, so focus moves to control 4, which stays reachable for
 			// a spectator.
 			_controls[4].Focus(false);
-			_meRenderer.SetActive(false);
+			_meShip.SetActive(false);
 		}
 		else
 		{
@@ -291,7 +291,7 @@ public class RoomMenu : MonoBehaviour {
 			_controls[0].Enable();
 			_controls[1].Enable();
 			_controls[2].Enable();
-			_meRenderer.SetActive(true);
+			_meShip.SetActive(true);
 		}
 	}
 

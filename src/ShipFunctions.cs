@@ -519,7 +519,7 @@ public class ShipFunctions : MonoBehaviour
 		// Aiming still turns the ship while the fire delay is counting.
 		Rotate(direction);
 
-		bool flag = false;
+		bool fired = false;
 		if(_fireTimer >= fireDelta)
 		{
 			if(Network.isClient || Network.isServer)
@@ -544,13 +544,13 @@ public class ShipFunctions : MonoBehaviour
 				break;
 			}
 			_audioSource.PlayOneShot(_blastSound);
-			flag = true;
+			fired = true;
 		}
 		else
 			_fireTimer += Time.deltaTime;
 
 		_shotCalled = true;
-		return flag;
+		return fired;
 	}
 
 	public void Rotate(Vector2 direction)
@@ -650,17 +650,17 @@ public class ShipFunctions : MonoBehaviour
 		{
 			if(Network.isClient || Network.isServer)
 				_networkView.RPC("UseBonusRPC",RPCMode.Others);
-			int iaa = 0;
+			int index = 0;
 			int count = _appliedBonuses.Count;
-			while(iaa < count)
+			while(index < count)
 			{
-				if(!MatchManager.self.bonusCombination.IsCompatible(_currentBonus.type,_appliedBonuses[iaa].type))
+				if(!MatchManager.self.bonusCombination.IsCompatible(_currentBonus.type,_appliedBonuses[index].type))
 				{
-					_appliedBonuses[iaa].UnapplyEffect();
+					_appliedBonuses[index].UnapplyEffect();
 					count--;
 				}
 				else
-					iaa++;
+					index++;
 			}
 			_currentBonus.ApplyEffect(this);
 			_appliedBonuses.Add(_currentBonus);
@@ -775,17 +775,17 @@ public class ShipFunctions : MonoBehaviour
 	[RPC]
 	void UseBonusRPC()
 	{
-		int iaa = 0;
+		int index = 0;
 		int count = _appliedBonuses.Count;
-		while(iaa < count)
+		while(index < count)
 		{
-			if(!MatchManager.self.bonusCombination.IsCompatible(_currentBonus.type,_appliedBonuses[iaa].type))
+			if(!MatchManager.self.bonusCombination.IsCompatible(_currentBonus.type,_appliedBonuses[index].type))
 			{
-				_appliedBonuses[iaa].UnapplyEffect();
+				_appliedBonuses[index].UnapplyEffect();
 				count--;
 			}
 			else
-				iaa++;
+				index++;
 		}
 		_currentBonus.ApplyEffect(this);
 		_appliedBonuses.Add(_currentBonus);
@@ -864,17 +864,17 @@ public class ShipFunctions : MonoBehaviour
 		_canShoot = false;
 
 		GameObject laser = null;
-		GigaLaserVisual ggv = null;
+		GigaLaserVisual laserVisual = null;
 
 		if(_fireMode == FireMode.Laser)
 		{
 			laser = Instantiate(_laserPrefab,transform.position,transform.rotation) as GameObject;
 			laser.transform.parent = transform;
 			laser.transform.localPosition = Vector3.up * 2.1f;
-			ggv = laser.GetComponent<GigaLaserVisual>();
-			ggv.color = _color;
-			ggv.idTeam = _idTeam;
-			ggv.vectorGrid = _vectorGrid;
+			laserVisual = laser.GetComponent<GigaLaserVisual>();
+			laserVisual.color = _color;
+			laserVisual.idTeam = _idTeam;
+			laserVisual.vectorGrid = _vectorGrid;
 		}
 
 		// The beam is parented to the ship and its position is set again every frame until the
@@ -887,8 +887,8 @@ public class ShipFunctions : MonoBehaviour
 
 		if(laser != null)
 			laser.transform.parent = null;
-		if(ggv != null)
-			ggv.done = true;
+		if(laserVisual != null)
+			laserVisual.done = true;
 
 		_audioSource.Stop();
 
