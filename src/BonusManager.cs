@@ -106,7 +106,7 @@ public class BonusManager : MonoBehaviour {
             if (length == 1)
             {
                 // A single player is centred, which also avoids dividing by zero below.
-                go.transform.localPosition = new Vector3(0f, -2.9f, 6f); ;
+                go.transform.localPosition = new Vector3(0f, -2.9f, 6f);
             }
             else
             {

@@ -47,12 +47,12 @@ public class BonusSpawner : MonoBehaviour {
                     go = Instantiate(_bonusBase, transform.position, BonusBase.globalRotation) as GameObject;
                 // Random.Range with ints excludes the upper bound, so this picks one of six
                 // values, 0 to 5.
-                BonusType bType = (BonusType) (byte) Random.Range(0, 6);
+                BonusType bType = (BonusType)Random.Range(0, 6);
                 AddComponentToBonus(bType, go);
                 // Clients get the same component by view id, since added components are not sent
                 // by Network.Instantiate.
                 if (Network.isServer)
-                    _networkView.RPC("AddComponentToBonusRPC", RPCMode.Others, go.GetComponent<NetworkView>().viewID, (int)(byte) bType);
+                    _networkView.RPC("AddComponentToBonusRPC", RPCMode.Others, go.GetComponent<NetworkView>().viewID, (int)bType);
             }
         }
     }
@@ -99,7 +99,7 @@ public class BonusSpawner : MonoBehaviour {
     {
         // Fails if the view id is not yet known on this client, because Find's result is used with
         // no check.
-        AddComponentToBonus((BonusType)(byte)com, NetworkView.Find(id).gameObject);
+        AddComponentToBonus((BonusType)com, NetworkView.Find(id).gameObject);
     }
 
 }

@@ -50,14 +50,14 @@ public class CreateRoom : MonoBehaviour
 				{
 					pos = (pos - 1 + _controls.Count) % _controls.Count;
 					// Loops forever if every control is disabled.
-					while (!(_controls[pos].isGUIEnabled))
+					while (!_controls[pos].isGUIEnabled)
 						pos = (pos - 1 + _controls.Count) % _controls.Count;
 				}
 				// Down
 				else
 				{
 					pos = (pos + 1) % _controls.Count;
-					while (!(_controls[pos].isGUIEnabled))
+					while (!_controls[pos].isGUIEnabled)
 						pos = (pos + 1) % _controls.Count;
 				}
 				_controls[pos].Focus();
@@ -66,7 +66,7 @@ public class CreateRoom : MonoBehaviour
 				_controls[0].Focus();
 		}
 		// Back
-		if (GetFocused() == -1 || !(_controls[GetFocused()].keepFocus))
+		if (GetFocused() == -1 || !_controls[GetFocused()].keepFocus)
 			if (state.buttons.b == ButtonState.Pushed || Input.GetKeyDown(KeyCode.Escape))
 				Back();
 	}

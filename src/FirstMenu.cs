@@ -40,14 +40,14 @@ public class FirstMenu : MonoBehaviour
 				{
 					pos = (pos - 1 + _controls.Count) % _controls.Count;
 					// As in the create menu, this loops forever if no control is enabled.
-					while (!(_controls[pos].isGUIEnabled))
+					while (!_controls[pos].isGUIEnabled)
 						pos = (pos - 1 + _controls.Count) % _controls.Count;
 				}
 				// Down
 				else
 				{
 					pos = (pos + 1) % _controls.Count;
-					while (!(_controls[pos].isGUIEnabled))
+					while (!_controls[pos].isGUIEnabled)
 						pos = (pos + 1) % _controls.Count;
 				}
 				_controls[pos].Focus();

@@ -56,8 +56,8 @@ public class GUIButton : GUIControl
 		// original.
 		_ball.GetComponent<Renderer>().sharedMaterial = new Material(_ball.GetComponent<Renderer>().sharedMaterial);
 		_ball.GetComponent<Renderer>().sharedMaterial.color = _color;
-		((BoxCollider)(GetComponent<Collider>())).center = new Vector3((float)(_text.Length - 1), 0f, 0f);
-		((BoxCollider)(GetComponent<Collider>())).size = new Vector3((float)(_text.Length * 2), 2f, 1f);
+		((BoxCollider)GetComponent<Collider>()).center = new Vector3(_text.Length - 1, 0f, 0f);
+		((BoxCollider)GetComponent<Collider>()).size = new Vector3(_text.Length * 2, 2f, 1f);
 		// Common Awake
 		base.Awake();
 	}

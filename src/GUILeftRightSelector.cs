@@ -32,7 +32,7 @@ public class GUILeftRightSelector : GUIControl
 			// list throws.
 			_selected = _selected % value.Count;
 			_text.Text = _values[_selected];
-			((BoxCollider)(GetComponent<Collider>())).size = new Vector3((float)(_text.Text.Length), 1f, 1f) * 0.8f;
+			((BoxCollider)GetComponent<Collider>()).size = new Vector3(_text.Text.Length, 1f, 1f) * 0.8f;
 			ReplaceArrows();
 		}
 	}
@@ -42,7 +42,7 @@ public class GUILeftRightSelector : GUIControl
 		set {
 			_selected = value;
 			_text.Text = _values[_selected];
-			((BoxCollider)(GetComponent<Collider>())).size = new Vector3((float)(_text.Text.Length), 1f, 1f) * 0.8f;
+			((BoxCollider)GetComponent<Collider>()).size = new Vector3(_text.Text.Length, 1f, 1f) * 0.8f;
 		}
 	}
 	public string selectedValue
@@ -52,7 +52,7 @@ public class GUILeftRightSelector : GUIControl
 			// An unknown value gives index -1 and the next line throws.
 			_selected = values.IndexOf(value);
 			_text.Text = _values[_selected];
-			((BoxCollider)(GetComponent<Collider>())).size = new Vector3((float)(_text.Text.Length), 1f, 1f) * 0.8f;
+			((BoxCollider)GetComponent<Collider>()).size = new Vector3(_text.Text.Length, 1f, 1f) * 0.8f;
 		}
 	}
 	//
@@ -76,8 +76,8 @@ public class GUILeftRightSelector : GUIControl
 		_leftArrow.parent = gameObject;
 		_rightArrow.parent = gameObject;
 		ReplaceArrows();
-		((BoxCollider)(GetComponent<Collider>())).center = Vector3.zero;
-		((BoxCollider)(GetComponent<Collider>())).size = new Vector3((float)(_text.Text.Length), 1f, 1f) * 0.8f;
+		((BoxCollider)GetComponent<Collider>()).center = Vector3.zero;
+		((BoxCollider)GetComponent<Collider>()).size = new Vector3(_text.Text.Length, 1f, 1f) * 0.8f;
 		// Common Awake
 		base.Awake();
 	}

@@ -133,7 +133,7 @@ public class OnlineManager : MonoBehaviour {
 		Room.PlayerType pt = _room.PlayerIndex(player) != -1 ? Room.PlayerType.Player : Room.PlayerType.Spectator;
 		_room.RemovePlayer(player);
 
-		_networkView.RPC("RemovePlayer", RPCMode.Others, player, (int)(pt));
+		_networkView.RPC("RemovePlayer", RPCMode.Others, player, (int)pt);
 		if (playerDisconnectedCallback != null)
 			playerDisconnectedCallback(player, pt);
 	}

@@ -101,7 +101,7 @@ public class RoomGUI : GUIControl {
 
 	void Awake () {
 		_gameName = transform.FindChild ("GameName").GetComponent<my3DText> ();
-		_players = transform.FindChild ("Players".ToString()).GetComponent<my3DText> ();
+		_players = transform.FindChild ("Players").GetComponent<my3DText> ();
 		_password = transform.FindChild ("Password").GetComponent<my3DText> ();
 		_border = transform.FindChild ("Border").gameObject;
 		// Materials are copies so changing the border colour or cutoff does not alter the shared

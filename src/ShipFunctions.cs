@@ -719,7 +719,7 @@ public class ShipFunctions : MonoBehaviour
 		if(_life > 10)
 		{
 			// Lerp factor: with _lifeMax 30 and _life 20, it is (20-10)/(30-10) = 0.5.
-			_shield.sharedMaterial.color = Color.Lerp(new Color(1,0,0.5f,_cachedShieldColor.a),_cachedShieldColor,(float)(_life-10)/(float)(_lifeMax - 10));
+			_shield.sharedMaterial.color = Color.Lerp(new Color(1,0,0.5f,_cachedShieldColor.a),_cachedShieldColor,(float)(_life-10)/(_lifeMax - 10));
 			if(_controller != null)
 				_controller.Vibrate(0.5f,0.25f);
 		}
