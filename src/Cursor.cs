@@ -43,10 +43,9 @@ public class Cursor : MonoBehaviour
 		position.x = Mathf.Clamp(position.x, _limit.xMin, _limit.xMax);
 		position.y = Mathf.Clamp(position.y, _limit.yMin, _limit.yMax);
 
-		float sqrMag = position.sqrMagnitude;
 		// Points within radius 5 are passed to ClampMagnitude with 7, which leaves them unchanged
 		// since they are already shorter than 7.
-		if (sqrMag < 25f)
+		if (position.sqrMagnitude < 25f)
 		{
 			position = Vector2.ClampMagnitude(position, 7f);
 		}

@@ -81,7 +81,6 @@ public class GigaLaserVisual : MonoBehaviour
         Vector3 middleBasePos = _middle.transform.localPosition;
         
         float timer = 0;
-        float lastDynamic = 0;
 
         while (!_done)
         {

@@ -19,7 +19,6 @@ public class GridMesh : MonoBehaviour
     void Start()
     {
         List<Vector3> Vert = new List<Vector3>();
-        List<Color> Col = new List<Color>();
         List<Vector2> UV = new List<Vector2>();
         List<int> Tri = new List<int>();
         // Vertices are laid out x-major, so vertex (x, y) sits at index gridWidth * x + y. For

@@ -774,9 +774,8 @@ public class GuiTemp : MonoBehaviour
 	[RPC]
 	private void NewMessage(NetworkPlayer sender, string message)
 	{
-		int index;
 		string pseudo = string.Empty;
-		if ((index = _room.PlayerIndex(sender)) != -1)
+		if (_room.PlayerIndex(sender) != -1)
 			pseudo = "Player " + sender.ipAddress;
 		else
 			pseudo = "Spectator " + sender.ipAddress;

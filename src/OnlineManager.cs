@@ -329,9 +329,8 @@ public class OnlineManager : MonoBehaviour {
 	// ===========================
 	[RPC]
 	void NewMessage(NetworkPlayer sender, string message) {
-		int pIndex;
 		string pseudo = String.Empty;
-		if ((pIndex = _room.PlayerIndex(sender)) != -1) {
+		if (_room.PlayerIndex(sender) != -1) {
 			pseudo = "Player " + sender.ipAddress;
 		} else {
 			pseudo = "Spectator " + sender.ipAddress;
