@@ -127,7 +127,7 @@ public class my3DText : MonoBehaviour {
 		
 		// Destroy is deferred to the end of the frame, so the old quads still exist while the new
 		// ones are built.
-		foreach (Transform child in transform) { //Destrucion du texte pr√©cedent
+		foreach (Transform child in transform) { //Destruction du texte précédent
 			Destroy(child.gameObject);
 		}
 		

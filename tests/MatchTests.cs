@@ -3,7 +3,7 @@ using UnityEngine;
 using XInputDotNetPure;
 using Xunit;
 
-/// <summary>Issue 4: the local lobby and match, driven as the start program does.</summary>
+/// <summary>The local lobby and match, driven as the start program does.</summary>
 public class MatchTests : GameTest
 {
     const string Pad2 = "Local Play/Pad2/", Hud = "Main Camera/HUD/";
